@@ -1,0 +1,52 @@
+using Priveria.Extensions.System;
+using Priveria.Extensions.System.Linq;
+using Priveria.PhotoMill.ImageProcessing.Pipeline3;
+using Priveria.PhotoMill.Model.ImageProcessing;
+using Priveria.PhotoMill.ImageProcessing.Configuration;
+using Priveria.PhotoMill.ImageProcessing.Transforms;
+using Newtonsoft.Json;
+
+namespace Priveria.PhotoMill.Model.OperationsSettings
+{
+	public class ImageResizeOperationSettings : ImageCollections.ImageCollectionChildModelObject
+	{
+		private JobsArguments _jobsArguments;
+
+		public ImageResizeOperationSettings(ImageCollections.ImageCollection imageCollection)
+			: base(imageCollection)
+		{
+			JobsArguments = imageCollection.JobsArguments.CopyAs<ImageProcessing.JobsArguments>();
+		}
+
+		public JobsArguments JobsArguments
+		{
+			get { return _jobsArguments; }
+			private set
+			{
+				if (_jobsArguments == value) return;
+
+				_jobsArguments = value;
+				OnPropertyChanged("JobArguments");
+			}
+		}
+
+		#region Validation Methods
+
+		protected override string[] DoGetValidationPropertyNames()
+		{
+			return new string[0];
+		}
+
+		protected override Communication.UserMessage DoGetValidationObjectError()
+		{
+			return null;
+		}
+
+		protected override Communication.UserMessage DoGetValidationPropertyError(string propertyName)
+		{
+			return null;
+		}
+
+		#endregion
+	}
+}
