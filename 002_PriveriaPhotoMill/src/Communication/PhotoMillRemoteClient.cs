@@ -140,6 +140,30 @@ namespace Priveria.PhotoMill.Communication
 
 			return addResult;
 		}
+
+		public RemoteOperationResult GetOrder(string orderNumber, out OrderDetails order)
+		{
+			var result = EnsureRemoteChannel();
+			if (!result.IsSuccess)
+			{
+				order = null;
+				return result;
+			}
+
+			return _remoteChannel.GetOrder(orderNumber, out order);
+		}
+
+		public RemoteOperationResult GetProducts(out ProductDetailsCollection productsDetails)
+		{
+			var result = EnsureRemoteChannel();
+			if (!result.IsSuccess)
+			{
+				productsDetails = null;
+				return result;
+			}
+
+			return _remoteChannel.GetProducts(out productsDetails);
+		}
 		#endregion
 
 

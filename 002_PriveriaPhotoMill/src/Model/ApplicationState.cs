@@ -141,6 +141,11 @@ namespace Priveria.PhotoMill.Model
 			return applicationSettings.DataDirectoryBase; 
 		}
 
+		protected override string DoGetArchiveDirectory(ArchiveContext context)
+		{
+			return context.ArchiveDirectoryBase;
+		}
+
 		protected override void DoArchive(ArchiveContext context)
 		{
 		}

@@ -3,9 +3,7 @@ using System.IO;
 using System.Runtime.Serialization;
 using Priveria.Extensions.System;
 using Newtonsoft.Json;
-using Priveria.Extensions.System.Diagnostics;
 using Priveria.Extensions.System.IO;
-using Priveria.Extensions.System.Reflection;
 
 namespace Priveria.PhotoMill.Model
 {

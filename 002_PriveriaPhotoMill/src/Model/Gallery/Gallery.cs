@@ -228,7 +228,7 @@ namespace Priveria.PhotoMill.Model.Gallery
       var galleryArchiveFilename = string.Format("gallery_{0}.zip", Serial);
       var galleryOutputFilePath = Path.Combine(outputDirAbsolute, galleryArchiveFilename);
 
-      ZipFileHelper.Create(galleryOutputFilePath, "", GalleryBaseDirectory, outputDirAbsolute);
+      ZipFileHelper.Create(galleryOutputFilePath, "", GalleryBaseDirectory, new[] { outputDirAbsolute });
 
       var outputFilePath_GalleryXml = Path.Combine(outputDirAbsolute, "gallery.xml");
       var outputStr_GalleryXml = Template_GalleryXml.Replace("[*Gallery.Serial*]", Serial);

@@ -596,7 +596,7 @@ namespace Priveria.PhotoMill.Model.ImageCollections
 				return;
 			var jobArgs = (ImageProcessingJobArguments)this.JobsArguments.Jobs[C_JOBIDX_Slideshow];
 			// force recalculation
-			var images = jobArgs.GetFilterMatchedImages(forceRefreshItems: true);
+			var images = jobArgs.GetFilterMatchedImages(forceRefresh: true);
 			// let label update
 			OnPropertyChanged("SlideshowFilterMatchCountLabel");
 		}
@@ -681,7 +681,7 @@ namespace Priveria.PhotoMill.Model.ImageCollections
 					ImageProcessingJobArguments imageProcessingJobArgs = jobArgs as ImageProcessingJobArguments;
 					if (imageProcessingJobArgs != null)
 					{
-						imageProcessingJobArgs.GetFilterMatchedImages(forceRefreshItems: true);
+						imageProcessingJobArgs.GetFilterMatchedImages(forceRefresh: true);
 					}
 				}
 			}

@@ -4,11 +4,8 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.IO;
 using System.Threading;
-using Priveria.Extensions.System.Collections;
 using Priveria.Extensions.System.Threading;
 using Priveria.PhotoMill.Communication;
-using Priveria.PhotoMill.Extensions.System;
-using Priveria.PhotoMill.Extensions.System.Collections;
 
 namespace Priveria.PhotoMill.Model.ImageCollections
 {

@@ -1,7 +1,6 @@
 using System;
 using Priveria.Extensions.System;
 using Priveria.Extensions.System.Exceptions;
-using Priveria.Extensions.System.Reflection;
 using Newtonsoft.Json;
 
 namespace Priveria.PhotoMill.Model.ImageCollections

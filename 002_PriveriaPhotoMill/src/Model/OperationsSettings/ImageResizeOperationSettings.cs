@@ -1,9 +1,5 @@
 using Priveria.Extensions.System;
-using Priveria.Extensions.System.Linq;
-using Priveria.PhotoMill.ImageProcessing.Pipeline3;
 using Priveria.PhotoMill.Model.ImageProcessing;
-using Priveria.PhotoMill.ImageProcessing.Configuration;
-using Priveria.PhotoMill.ImageProcessing.Transforms;
 using Newtonsoft.Json;
 
 namespace Priveria.PhotoMill.Model.OperationsSettings

@@ -1,12 +1,8 @@
 using System.IO;
 using System.Runtime.Serialization;
 using Priveria.Extensions.System;
-using Priveria.Extensions.System.Linq;
 using Priveria.PhotoMill.Communication;
-using Priveria.PhotoMill.ImageProcessing.Pipeline3;
 using Priveria.PhotoMill.Model.ImageProcessing;
-using Priveria.PhotoMill.ImageProcessing.Configuration;
-using Priveria.PhotoMill.ImageProcessing.Transforms;
 
 namespace Priveria.PhotoMill.Model.OperationsSettings
 {

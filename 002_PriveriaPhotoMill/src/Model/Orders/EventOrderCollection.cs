@@ -135,7 +135,7 @@ namespace Priveria.PhotoMill.Model.Orders
 
     public static string GetFileName(Event pmEvent)
     {
-      return pmEvent.Name;
+      return pmEvent.Name.ToLower();
     }
 
     public static string GetRepositoryDirectory(Event pmEvent)

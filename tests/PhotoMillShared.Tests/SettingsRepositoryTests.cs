@@ -1,0 +1,42 @@
+using System;
+using System.Collections.Generic;
+using Priveria.PhotoMill.Model.Delivery;
+using Priveria.PhotoMill.Model.Products;
+using Xunit;
+
+namespace PhotoMillShared.Tests
+{
+    public class SettingsRepositoryTests
+    {
+        [Fact]
+        public void AProductAndADeliverySettingAreFoundAgainAfterARestart()
+        {
+            using (var data = new DataFolder())
+            {
+                var delivery = new UsbMediaDeliverySettings(data.Settings) { Name = "GBR-USB-L1", Notes = "USB delivery" };
+                delivery.Save();
+                new ImageProduct(data.Settings) { Name = "GBR-PHOTO1", Label = "1 Photo", Price = 25m, MinimumImages = 1, MaximumImages = 1 }.Save();
+
+                var settings = data.Reopen();
+                var product = settings.Products["GBR-PHOTO1"];
+                var foundDelivery = settings.DeliverySettings[delivery.Id];
+
+                Assert.IsType<ImageProduct>(product);
+                Assert.Equal(25m, product.Price);
+                Assert.Same(product, settings.Products[product.Id]);
+                Assert.IsType<UsbMediaDeliverySettings>(foundDelivery);
+                Assert.Equal("USB delivery", foundDelivery.Notes);
+            }
+        }
+
+        [Fact]
+        public void AnUnknownProductOrDeliverySettingIsNotFound()
+        {
+            using (var data = new DataFolder())
+            {
+                Assert.Throws<KeyNotFoundException>(() => data.Settings.Products["GBR-PHOTO1"]);
+                Assert.False(data.Settings.DeliverySettings.Contains(Guid.NewGuid()));
+            }
+        }
+    }
+}
