@@ -9,6 +9,7 @@ using Priveria.PhotoMill.ViewModel;
 using Priveria.PhotoMill.Model.Orders;
 using Priveria.WPF.Controls;
 using Priveria.WPF.Exceptions;
+using Priveria.Extensions.System;
 
 #endregion
 
@@ -69,7 +70,7 @@ namespace Priveria.PhotoMill.Controls {
 		}
 
 		/// <summary>
-		/// Reports its outcome through e; every failure path sets SaveResult to Error with a
+		/// Reports its outcome through e; every failure path sets SaveResult to Failure with a
 		/// message and returns before anything is written.
 		/// </summary>
 		private void OnOrderSave(ContainerWindow sender, ContainerWindowSaveEventArgs e, bool orderIsNew) {
@@ -83,20 +84,20 @@ namespace Priveria.PhotoMill.Controls {
 			var orderEditor = sender.Viewer as OrderEditor;
 			if (orderEditor == null) {
 				e.SaveErrorMessage = "System Error. Could not find an active editor window in the event arguments";
-				e.SaveResult = ContainerWindowSaveResult.Error;
+				e.SaveResult = ContainerWindowSaveResult.Failure;
 				return;
 			}
 
 			var order = orderEditor.Model;
 			if (order == null) {
 				e.SaveErrorMessage = "System Error. No Active Order Found in the Editor Window";
-				e.SaveResult = ContainerWindowSaveResult.Error;
+				e.SaveResult = ContainerWindowSaveResult.Failure;
 				return;
 			}
 
 			if (!order.IsValid) {
 				e.SaveErrorMessage = "Please correct the highlighted errors";
-				e.SaveResult = ContainerWindowSaveResult.Error;
+				e.SaveResult = ContainerWindowSaveResult.Failure;
 				return;
 			}
 
@@ -118,7 +119,7 @@ namespace Priveria.PhotoMill.Controls {
 					if (!this.Model.TryGetOrder(order.OrderNumberBase, out existingOrder)) {
 						
 						e.SaveErrorMessage = string.Format("Could not find order #{0}. Has it been removed after opening the order details window?", order.Identifier);
-						e.SaveResult = ContainerWindowSaveResult.Error;
+						e.SaveResult = ContainerWindowSaveResult.Failure;
 						return;
 					}
 					
@@ -126,10 +127,10 @@ namespace Priveria.PhotoMill.Controls {
 				}
 				
 				// Saves the whole collection on every change; if Save throws, SaveResult is not
-				// set to Saved.
+				// set to Success.
 				this.Model.CurrentEventOrders.Save();
 				
-				e.SaveResult = ContainerWindowSaveResult.Saved;
+				e.SaveResult = ContainerWindowSaveResult.Success;
 			}
 			catch (Exception ex) {
 				
@@ -156,14 +157,14 @@ namespace Priveria.PhotoMill.Controls {
 			
 			Order orderToEdit = order == null
 									? new Order(this.Model.ApplicationSettings, true)
-									: order.Copy();
+									: order.Copy(CopyDepth.Full);
 
 			// The window id is built from the order identifier, giving each order its own id.
 			var windowId = "ORDER_" + orderToEdit.Identifier;
 			var saveHandler = isNew ? this.OnNewOrderSave : new ContainerWindowSaveEventHandler(this.OnExistingOrderSave);
 			var editor = new OrderEditor { Model = orderToEdit };
 
-			ContainerWindow.Show(windowId, "Edit Order", ContainerWindowEditMode.EditAll, 
+			ContainerWindow.Show(windowId, "Edit Order", ContainerWindowEditMode.ReadWrite, 
 				editor, 
 				true, saveHandler, null, null, true, Application.Current.MainWindow);
 		}

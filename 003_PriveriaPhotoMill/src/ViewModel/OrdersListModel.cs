@@ -77,14 +77,14 @@ namespace Priveria.PhotoMill.ViewModel {
 		/// <summary>
 		/// Assumes CurrentEvent is set; with no event this throws instead of returning false.
 		/// </summary>
-		public bool TryGetOrder(string identifier, out Order order) {
+		public bool TryGetOrder(string orderNumberBase, out Order order) {
 			
-			if (!this.CurrentEvent.Orders.Orders.Contains(identifier)) {
+			if (!this.CurrentEvent.Orders.Orders.Contains(orderNumberBase)) {
 				order = null;
 				return false;
 			}
 			
-			order = this.CurrentEvent.Orders.Orders[identifier];
+			order = this.CurrentEvent.Orders.Orders[orderNumberBase];
 			return true;
 		}
 		

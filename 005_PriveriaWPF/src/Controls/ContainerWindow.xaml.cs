@@ -14,7 +14,7 @@ namespace Priveria.WPF.Controls
         /// The edit mode defaults to ReadOnly; the EditMode setter also changes startup location
         /// and window style, which a SetValue from a binding or style skips.
         /// </summary>
-        public static readonly DependencyProperty EntityEditModeProperty = DependencyProperty.Register("EntityEditMode", typeof(ContainerWindowEditMode), typeof(ContainerWindow), new PropertyMetadata(ContainerWindowEditMode.ReadOnly));
+        public static readonly DependencyProperty EntityEditModeProperty = DependencyProperty.Register("EditMode", typeof(ContainerWindowEditMode), typeof(ContainerWindow), new PropertyMetadata(ContainerWindowEditMode.ReadOnly));
         public event ContainerWindowSaveEventHandler Save;
         private string _key = null;
         private bool _isClosed = false;
@@ -104,6 +104,10 @@ namespace Priveria.WPF.Controls
             set
             {
                 SetValue(EntityEditModeProperty, value);
+
+                // Only ReadWrite offers OK and Cancel; ReadOnly and ReadWriteNoCancel close with Close.
+                pnlOkCancel.Visibility = value == ContainerWindowEditMode.ReadWrite ? Visibility.Visible : Visibility.Collapsed;
+                pnlClose.Visibility = value == ContainerWindowEditMode.ReadOnly || value == ContainerWindowEditMode.ReadWriteNoCancel ? Visibility.Visible : Visibility.Collapsed;
 
                 // SplashWindow is borderless and centred on screen; every other mode returns to a
                 // normal bordered window placed manually.
