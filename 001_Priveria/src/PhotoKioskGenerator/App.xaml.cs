@@ -15,14 +15,12 @@ using Priveria.PhotoKioskGenerator;
 using Priveria.PhotoKioskGenerator.Communication;
 using Priveria.PhotoKioskGenerator.Operations;
 using Priveria.PhotoKioskGenerator.Properties;
-using Priveria.PhotoKioskGenerator.Logging;
 
 using Priveria.PhotoMill;
 using Priveria.PhotoMill.Model;
 using Priveria.PhotoMill.Model.Products;
 using Priveria.PhotoMill.Model.Delivery;
 using Priveria.PhotoMill.Model.ImageCollections;
-using Priveria.PhotoMill.Model.Finance;
 using Priveria.PhotoMill.Logging;
 
 using System.Diagnostics;
@@ -68,10 +66,10 @@ namespace PhotoKioskGenerator
                 else
                 {
                     var collection = _currentEvent.DefaultImageCollection.Collection;
-                    // LoadDetail is set to LoadImages before the collection is assigned, so
+                    // LoadDetail is set to Full, which loads the images, before the collection is assigned, so
                     // anything triggered by the assignment, such as restarting the gallery server,
                     // sees a collection set to load its images.
-                    collection.LoadDetail = PersistentObjectLoadDetail.LoadImages;
+                    collection.LoadDetail = PersistentObjectLoadDetail.Full;
                     this.CurrentCollection = collection;
                 }
             }
@@ -250,7 +248,7 @@ namespace PhotoKioskGenerator
                 Description = description,
                 MinimumImages = minImages,
                 MaximumImages = maxImages,
-                PricingModel = ProductPricingModel.BundlePricing,
+                PricingModel = ProductPricingModel.FixedPrice,
                 Price = price
             };
 
@@ -308,7 +306,7 @@ namespace PhotoKioskGenerator
                 MaximumImages = maxImages,
                 MinimumQuantity = 0,
                 MaximumQuantity = -1,
-                PricingModel = ProductPricingModel.BundlePricing,
+                PricingModel = ProductPricingModel.FixedPrice,
                 Price = usbAdditionalPrice
             });
 
@@ -588,7 +586,7 @@ namespace PhotoKioskGenerator
         {
             // The false argument marks the log entry as critical and not a warning. The method
             // reports failure when there is no writer or when the write fails.
-            if ((this.EventLogWriter != null) && (this.EventLogWriter.LogException(ex, false)))
+            if ((this.EventLogWriter != null) && (this.EventLogWriter.LogException(ex, false, null)))
             {
                 return true;
             }
@@ -597,7 +595,7 @@ namespace PhotoKioskGenerator
 
         protected bool LogWarningException(Exception ex)
         {
-            if ((this.EventLogWriter != null) && (this.EventLogWriter.LogException(ex, true)))
+            if ((this.EventLogWriter != null) && (this.EventLogWriter.LogException(ex, true, null)))
             {
                 return true;
             }

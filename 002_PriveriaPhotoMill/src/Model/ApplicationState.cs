@@ -123,7 +123,7 @@ namespace Priveria.PhotoMill.Model
 		{
 			// A new state starts with a sequence of 0, so the first order number it issues comes
 			// from a sequence of 1.
-			var applicationState = new ApplicationState(applicationSettings) { Name = Environment.MachineName, OrderNumberPrefix = "PX1" };
+			var applicationState = new ApplicationState(applicationSettings) { Name = Environment.MachineName, OrderNumberPrefix = "PX1", HttpServerHostname = "localhost" };
 			applicationState.Save();
 			return applicationState;
 		}

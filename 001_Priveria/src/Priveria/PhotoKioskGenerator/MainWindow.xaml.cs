@@ -16,12 +16,9 @@ using Priveria.PhotoMill.Model;
 using Priveria.PhotoMill.Model.ImageCollections;
 using Priveria.PhotoMill.Model.OperationsSettings;
 using Priveria.PhotoKioskGenerator.Operations;
-using Priveria.PhotoKioskGenerator.ImageProcessor;
 using Priveria.WPF;
 using Priveria.WPF.Controls;
 using Priveria.WPF.UI;
-using Priveria.WPF.Templates;
-using Priveria.WPF.TypeConverters;
 using Priveria.WPF.Exceptions;
 using Priveria.PhotoKioskGenerator.Model;
 using PhotoKioskGenerator;
@@ -229,7 +226,9 @@ namespace Priveria.PhotoKioskGenerator
 			App app = Model.Application;
 
 			Event eventSettings = new Event(app.Settings);
-			eventSettings.ApplyDefaultTemplate();
+			// Without a collection template the event still gets its default collection.
+			if (!eventSettings.ApplyDefaultTemplate())
+				eventSettings.EnsureDefaultCollection();
 
 			// The dialog edits this image collection directly. Its Name and Title become the
 			// event's Name and Label only after OK, and a cancelled dialog leaves nothing saved.
@@ -278,7 +277,7 @@ namespace Priveria.PhotoKioskGenerator
 
 			if (publishSettings != null && !publishSettings.IsValid)
 			{
-				MessageBox.Show(publishSettings.Error, "Invalid Slideshow Selections", MessageBoxButton.OK, MessageBoxImage.Warning);
+				MessageBox.Show(((IDataErrorInfo)publishSettings).Error, "Invalid Slideshow Selections", MessageBoxButton.OK, MessageBoxImage.Warning);
 				return;
 			}
 
@@ -304,7 +303,7 @@ namespace Priveria.PhotoKioskGenerator
 			// Show validation error and abort if the images are not validated
 			if (!publishSettings.IsValid)
 			{
-				MessageBox.Show(publishSettings.Error, "Invalid Slideshow Selections", MessageBoxButton.OK, MessageBoxImage.Warning);
+				MessageBox.Show(((IDataErrorInfo)publishSettings).Error, "Invalid Slideshow Selections", MessageBoxButton.OK, MessageBoxImage.Warning);
 				return;
 			}
 
@@ -316,7 +315,7 @@ namespace Priveria.PhotoKioskGenerator
 			// Re-validate the event according because it may have been changed in the dialog
 			if (!publishSettings.IsValid)
 			{
-				MessageBox.Show(publishSettings.Error, "Invalid Slideshow Selections", MessageBoxButton.OK, MessageBoxImage.Warning);
+				MessageBox.Show(((IDataErrorInfo)publishSettings).Error, "Invalid Slideshow Selections", MessageBoxButton.OK, MessageBoxImage.Warning);
 				return;
 			}
 
@@ -335,7 +334,7 @@ namespace Priveria.PhotoKioskGenerator
 
 		private void btOpenAllDirectory_Click(object sender, RoutedEventArgs e)
 		{
-			UIShellHelper.OpenDirectory(Model.CurrentCollection.ImageCatalogPath);
+			UIShellHelper.OpenDirectory(Model.CurrentCollection.ImageCatalogPath, true);
 		}
 
 		private void OnOperationsListClick(object sender, RoutedEventArgs e)
@@ -419,7 +418,7 @@ namespace Priveria.PhotoKioskGenerator
 
 		private void btOpenSlideshowDirectory_Click(object sender, RoutedEventArgs e)
 		{
-			UIShellHelper.OpenDirectory(Model.CurrentCollection.SlideshowOutputDirectory);
+			UIShellHelper.OpenDirectory(Model.CurrentCollection.SlideshowOutputDirectory, true);
 		}
 
 		private void btBrowseSlideshowInterstitialSlidePath_Click(object sender, RoutedEventArgs e)
@@ -467,7 +466,7 @@ namespace Priveria.PhotoKioskGenerator
 				return;
 			}
 
-			UIShellHelper.OpenDirectory(slideshowInterstitialSlidePath);
+			UIShellHelper.OpenDirectory(slideshowInterstitialSlidePath, false);
 		}
 
 		/// <summary>

@@ -581,7 +581,7 @@ namespace Priveria.PhotoMill.Model.ImageCollections
 			}
 			set
 			{
-				if (this.SetWrappedField("SlideshowRatingFilterMinimum", value, GetSlideshowFilterRatingMinimum, SetSlideshowFilterRatingMinimum))
+				if (this.SetWrappedField("SlideshowFilterRatingMinimum", value, GetSlideshowFilterRatingMinimum, SetSlideshowFilterRatingMinimum))
 					DoRefreshSlideshowFilterMatchCount();
 			}
 		}

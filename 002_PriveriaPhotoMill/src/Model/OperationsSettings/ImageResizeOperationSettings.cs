@@ -22,7 +22,7 @@ namespace Priveria.PhotoMill.Model.OperationsSettings
 				if (_jobsArguments == value) return;
 
 				_jobsArguments = value;
-				OnPropertyChanged("JobArguments");
+				OnPropertyChanged("JobsArguments");
 			}
 		}
 

@@ -4,7 +4,6 @@ using Priveria.PhotoMill;
 using Priveria.PhotoMill.Model;
 using Priveria.PhotoMill.Model.ImageCollections;
 using Priveria.PhotoMill.Model.OperationsSettings;
-using Priveria.PhotoMill.ProcessImageOperations;
 
 namespace Priveria.PhotoKioskGenerator.Operations
 {
@@ -35,7 +34,7 @@ namespace Priveria.PhotoKioskGenerator.Operations
 
         protected override OperationResult DoProcess(out string resultMessage)
         {
-            var importMaterials = ImageCollectionImage.GetImages(ImageImportOperationSettings.InputDirectory, ImageClass.Archival, "*.jpg");
+            var importMaterials = ImageCollectionImage.GetImages(ImageImportOperationSettings.InputDirectory, ImageClass.SourceImage, "*.jpg");
             var collection = ImageCollection;
 
             if (collection == null)
@@ -75,8 +74,8 @@ namespace Priveria.PhotoKioskGenerator.Operations
                 }
 
                 var image = importMaterials[imageIndex];
-                SetProgress(imageIndex, importMaterials.Length);
-                SetStateMessage($"Importing image {imageIndex + 1} of {importMaterials.Length}");
+                SetProgress(imageIndex, importMaterials.Length, true);
+                SetStateMessage($"Importing image {imageIndex + 1} of {importMaterials.Length}", true);
 
                 var projectFilePath = image.FileImportPath;
                 var sourceFilename = Path.GetFileName(projectFilePath);
@@ -85,7 +84,7 @@ namespace Priveria.PhotoKioskGenerator.Operations
                 // is neither copied nor moved and stays in the input directory.
                 if (collectionImages.Contains(image))
                 {
-                    AppendResultLog("!!! Skipping import of file \"{0}\" because it has previously been imported", sourceFilename);
+                    AppendResultLog("!!! Skipping import of file \"{0}\" because it has previously been imported", new object[] { sourceFilename });
                     previouslyImportedImageCount++;
                     continue;
                 }
@@ -96,26 +95,26 @@ namespace Priveria.PhotoKioskGenerator.Operations
                 if (copyMode)
                 {
                     File.Move(projectFilePath, destinationPath);
-                    AppendResultLog("File \"{0}\" successfully MOVED into the collection as {1}.", sourceFilename, targetFilename);
+                    AppendResultLog("File \"{0}\" successfully MOVED into the collection as {1}.", new object[] { sourceFilename, targetFilename });
                     filesMoved++;
                 }
                 else
                 {
                     File.Copy(projectFilePath, destinationPath);
-                    AppendResultLog("File \"{0}\" successfully copied into the collection as {1}. The original file ({0}) has been left in its original location.", sourceFilename, targetFilename);
+                    AppendResultLog("File \"{0}\" successfully copied into the collection as {1}. The original file ({0}) has been left in its original location.", new object[] { sourceFilename, targetFilename });
                     filesCopied++;
                 }
                 
                 // The image record is only updated and registered after the file operation
                 // returns; if Move or Copy throws, the image is not registered.
-                image.ImageClass = ImageClass.MasterRelated;
+                image.ImageClass = ImageClass.CollectionImage;
                 image.FileCollectionName = targetFilename;
                 image.FilePath = destinationPath;
 
                 collectionImages.RegisterImage(image);
             }
 
-            SetProgress(100);
+            SetProgress(100, true);
 
             // importFailures is never incremented here, so the failure line always reports zero.
             resultMessage = $"Image import complete" +

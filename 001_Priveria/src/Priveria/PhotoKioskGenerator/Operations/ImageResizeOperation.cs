@@ -9,7 +9,6 @@ using System.Linq;
 using Priveria.PhotoMill.Model.ImageCollections;
 using Priveria.PhotoMill.Model.ImageProcessing;
 using Priveria.PhotoMill.Model.OperationsSettings;
-using Priveria.PhotoMill.ProcessImageOperations;
 
 namespace Priveria.PhotoKioskGenerator.Operations
 {
@@ -62,13 +61,13 @@ namespace Priveria.PhotoKioskGenerator.Operations
 
                 var image = resizeList[i];
 
-                SetProgress(processedWorkItems, totalWorkItems);
+                SetProgress(processedWorkItems, totalWorkItems, true);
                 
                 var baseFilename = Path.GetFileNameWithoutExtension(image.FilePath);
                 AppendResultLog($@"Processing image {baseFilename} ({i + 1} of {resizeList.Length})");
 
                 {
-                    SetStateMessage($"Processing image {(i + 1)} of {resizeList.Length}", overrideDefault: false);
+                    SetStateMessage($"Processing image {(i + 1)} of {resizeList.Length}", true, appendToResultLog: false);
                     using (Stream largeImageStream = new FileStream(image.FilePath, FileMode.Open, FileAccess.Read, FileShare.Read))
                     {
                         // BitmapCacheOption.None keeps decoding tied to the open stream, so every
@@ -87,20 +86,20 @@ namespace Priveria.PhotoKioskGenerator.Operations
 
                             if (!job.IsImageFilterMatched(image))
                             {
-                                AppendResultLog($@"- Skipping ""{job.GalleryFormatName}"" size (excluded by filter)", overrideDefault: true);
+                                AppendResultLog($@"- Skipping ""{job.GalleryFormatName}"" size (excluded by filter)", endOfLine: true);
                                 continue;
                             }
 
-                            AppendResultLog($@"- Generating ""{job.GalleryFormatName}"" size ... ", overrideDefault: false);
+                            AppendResultLog($@"- Generating ""{job.GalleryFormatName}"" size ... ", endOfLine: false);
                             var converted = ResizeImage(largeImage, baseFilename, job, forceOverwrite: false);
-                            AppendResultLog(converted ? @"[New File Generated]" : @"[Previously Resized File Skipped]", overrideDefault: true);
+                            AppendResultLog(converted ? @"[New File Generated]" : @"[Previously Resized File Skipped]", prependTime: false, endOfLine: true);
                             processedWorkItems++;
                         }
                     }
                 }
             }
 
-            SetProgress(processedWorkItems, totalWorkItems);
+            SetProgress(processedWorkItems, totalWorkItems, true);
 
             resultMessage = "Images resized successfully";
             return OperationResult.Success;
@@ -319,7 +318,7 @@ namespace Priveria.PhotoKioskGenerator.Operations
                             scaleFactor = (double)args.OutputLongSide.Value / width;
                         }
                         break;
-                    case PhotoMill.Model.ImageProcessing.ImageOrientation.Portrait:
+                    case PhotoMill.Model.ImageProcessing.ImageOrientation.Portait:
                         if (args.OutputHeightPortrait != null)
                         {
                             scaleFactor = (double)args.OutputHeightPortrait.Value / height;
@@ -375,7 +374,7 @@ namespace Priveria.PhotoKioskGenerator.Operations
             {
                 // A square image counts as portrait because only a strictly wider image is
                 // landscape.
-                return width > height ? PhotoMill.Model.ImageProcessing.ImageOrientation.Landscape : PhotoMill.Model.ImageProcessing.ImageOrientation.Portrait;
+                return width > height ? PhotoMill.Model.ImageProcessing.ImageOrientation.Landscape : PhotoMill.Model.ImageProcessing.ImageOrientation.Portait;
             }
 
             private static ImageOrientation GetImageOrientation(int width, int height, out int longSide, out int shortSide)
@@ -388,7 +387,7 @@ namespace Priveria.PhotoKioskGenerator.Operations
                         longSide = width;
                         shortSide = height;
                         break;
-                    case PhotoMill.Model.ImageProcessing.ImageOrientation.Portrait:
+                    case PhotoMill.Model.ImageProcessing.ImageOrientation.Portait:
                         longSide = height;
                         shortSide = width;
                         break;

@@ -407,7 +407,7 @@ namespace Priveria.PhotoKioskGenerator.Operations
                     OperationResult result = Result;
                     // A Finishing operation still needs a result, such as one set by Abort, before
                     // it can be marked Finished.
-                    if (result == OperationResult.None)
+                    if (result == OperationResult.PENDING)
                     {
                         throw new Exception("Operation processing ceased without setting Finished or Finishing.");
                     }

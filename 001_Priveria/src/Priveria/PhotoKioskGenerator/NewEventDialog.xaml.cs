@@ -6,14 +6,14 @@ namespace Priveria.PhotoKioskGenerator {
     using Priveria.PhotoMill.Model.ImageCollections;
     
     /// <summary>
-    /// Interaction logic for NewCollectionDialog.xaml
+    /// Interaction logic for NewEventDialog.xaml
     /// </summary>
-    public partial class NewCollectionDialog : Window {
+    public partial class NewEventDialog : Window {
         /// <summary>
         /// Registered without metadata, so Model stays null until the caller sets it.
         /// </summary>
-        public static readonly DependencyProperty ModelProperty = DependencyProperty.Register("Model", typeof(ImageCollection), typeof(NewCollectionDialog));
-        public NewCollectionDialog() {
+        public static readonly DependencyProperty ModelProperty = DependencyProperty.Register("Model", typeof(ImageCollection), typeof(NewEventDialog));
+        public NewEventDialog() {
             InitializeComponent();
         }
         public ImageCollection Model {
