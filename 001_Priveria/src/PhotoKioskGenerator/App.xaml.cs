@@ -159,10 +159,10 @@ namespace PhotoKioskGenerator
             // photos.
             var code = "GBR-PHOTO1"; var label = "GBR 1 Photo Package"; var description = "Includes your choice of one photo on a souvenir USB thumb drive, plus 20 bonus reef images"; var minImages = 1; var maxImages = 1; 
             var price = 25m; var bonusImageCount = 20;
-            // The USB option is given the INET_L2 delivery settings and the internet option the
-            // USB_L2 settings. Every package uses the L2 pair, whatever its bonus image count.
-            var usbDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_INET_L2;
-            var inetDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_USB_L2; var usbAdditionalPrice = 15m;
+            // Each option takes its own delivery settings: the L1 pair for the packages with 20
+            // bonus images, the L2 pair for those with 100.
+            var usbDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_USB_L1;
+            var inetDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_INET_L1; var usbAdditionalPrice = 15m;
             DoInitializeProductsGenerateImageProduct(id, code, label, description, minImages, maxImages, price, bonusImageCount, usbDeliverySettingsGuid,
                             inetDeliverySettingsGuid, usbAdditionalPrice).Save();
 
@@ -171,8 +171,8 @@ namespace PhotoKioskGenerator
             code = "GBR-PHOTO2"; label = "GBR 2 Photo Package"; 
             description = "Includes your choice of up to two photos on a souvenir USB thumb drive, plus 20 bonus reef images"; minImages = 2; maxImages = 2;
             price = 40m; bonusImageCount = 20;
-            usbDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_INET_L2;
-            inetDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_USB_L2; usbAdditionalPrice = 15m;
+            usbDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_USB_L1;
+            inetDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_INET_L1; usbAdditionalPrice = 15m;
             DoInitializeProductsGenerateImageProduct(id, code, label, description, minImages, maxImages, price, bonusImageCount, usbDeliverySettingsGuid,
                 inetDeliverySettingsGuid, usbAdditionalPrice).Save();
 
@@ -181,8 +181,8 @@ namespace PhotoKioskGenerator
             code = "GBR-PHOTO3"; label = "GBR 3 Photo Package";
             description = "Includes your choice of up to three photos on a souvenir USB thumb drive, plus 100 bonus reef images"; minImages = 3; maxImages = 3;
             price = 55m; bonusImageCount = 20;
-            usbDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_INET_L2;
-            inetDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_USB_L2; usbAdditionalPrice = 15m;
+            usbDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_USB_L1;
+            inetDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_INET_L1; usbAdditionalPrice = 15m;
             DoInitializeProductsGenerateImageProduct(id, code, label, description, minImages, maxImages, price, bonusImageCount, usbDeliverySettingsGuid,
                 inetDeliverySettingsGuid, usbAdditionalPrice).Save();
 
@@ -191,8 +191,8 @@ namespace PhotoKioskGenerator
             code = "GBR-PHOTO4"; label = "GBR 4 Photo Package";
             description = "Includes your choice of up to four photos on a souvenir USB thumb drive, plus 100 bonus reef images"; minImages = 4; maxImages = 4;
             price = 70m; bonusImageCount = 100;
-            usbDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_INET_L2;
-            inetDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_USB_L2; usbAdditionalPrice = 15m;
+            usbDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_USB_L2;
+            inetDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_INET_L2; usbAdditionalPrice = 15m;
             DoInitializeProductsGenerateImageProduct(id, code, label, description, minImages, maxImages, price, bonusImageCount, usbDeliverySettingsGuid,
                 inetDeliverySettingsGuid, usbAdditionalPrice).Save();
 
@@ -201,8 +201,8 @@ namespace PhotoKioskGenerator
             code = "GBR-PHOTO5"; label = "GBR 5 Photo Package";
             description = "Includes your choice of up to five photos on a souvenir USB thumb drive, plus 100 bonus reef images"; minImages = 5; maxImages = 5;
             price = 85m; bonusImageCount = 100;
-            usbDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_INET_L2;
-            inetDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_USB_L2; usbAdditionalPrice = 15m;
+            usbDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_USB_L2;
+            inetDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_INET_L2; usbAdditionalPrice = 15m;
             DoInitializeProductsGenerateImageProduct(id, code, label, description, minImages, maxImages, price, bonusImageCount, usbDeliverySettingsGuid,
                 inetDeliverySettingsGuid, usbAdditionalPrice).Save();
 
@@ -211,8 +211,8 @@ namespace PhotoKioskGenerator
             code = "GBR-PHOTO6"; label = "GBR 6 Photo Package";
             description = "Includes your choice of up to six photos on a souvenir USB thumb drive, plus 100 bonus reef images"; minImages = 6; maxImages = 6;
             price = 100m; bonusImageCount = 100;
-            usbDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_INET_L2;
-            inetDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_USB_L2; usbAdditionalPrice = 15m;
+            usbDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_USB_L2;
+            inetDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_INET_L2; usbAdditionalPrice = 15m;
             DoInitializeProductsGenerateImageProduct(id, code, label, description, minImages, maxImages, price, bonusImageCount, usbDeliverySettingsGuid,
                 inetDeliverySettingsGuid, usbAdditionalPrice).Save();
 
@@ -224,8 +224,8 @@ namespace PhotoKioskGenerator
             // below.
             description = "Includes your choice of as many photos as you like on a souvenir USB thumb drive, plus 100 bonus reef images"; minImages = 7; maxImages = -1;
             price = 120m; bonusImageCount = 100;
-            usbDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_INET_L2;
-            inetDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_USB_L2; usbAdditionalPrice = 15m;
+            usbDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_USB_L2;
+            inetDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_INET_L2; usbAdditionalPrice = 15m;
 
             DoInitializeProductsGenerateImageProduct(id, code, label, description, minImages, maxImages, price, bonusImageCount, usbDeliverySettingsGuid,
                 inetDeliverySettingsGuid, usbAdditionalPrice).Save();

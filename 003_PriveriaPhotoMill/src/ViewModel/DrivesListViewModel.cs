@@ -2,6 +2,7 @@
 
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
 
 using Priveria.PhotoMill.Communication;
 using Priveria.PhotoMill.Model;
@@ -24,7 +25,8 @@ namespace Priveria.PhotoMill.ViewModel {
 		
 		public void RefreshDrives() {
 			
-			var drives = DriveInfo.GetDrives();
+			// Only drives that are ready can take an archive; an empty card reader or disc drive is left out.
+			var drives = DriveInfo.GetDrives().Where(drive => drive.IsReady);
 			
 			// The first call creates the collection; later calls refill the same instance so bound
 			// lists keep their reference and update through change notifications.

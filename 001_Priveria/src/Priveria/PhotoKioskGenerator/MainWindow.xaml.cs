@@ -12,6 +12,7 @@ using System.Media;
 using Priveria.PhotoMill.Model.Delivery;
 using Priveria.PhotoMill.Model.Products;
 using System.ComponentModel;
+using System.Collections.Specialized;
 using Priveria.PhotoMill.Model;
 using Priveria.PhotoMill.Model.ImageCollections;
 using Priveria.PhotoMill.Model.OperationsSettings;
@@ -43,6 +44,25 @@ namespace Priveria.PhotoKioskGenerator
 			// own. The binding only sees a value that is already there when the XAML loads.
 			Model = new MainWindowModel((App)Application.Current);
 			InitializeComponent();
+			Model.Application.OperationController.OperationsInfo.CollectionChanged += OnOperationsInfoChanged;
+		}
+
+		/// <summary>
+		/// The status bar follows the progress of each operation that is added to the Operations panel.
+		/// </summary>
+		void OnOperationsInfoChanged(object sender, NotifyCollectionChangedEventArgs e)
+		{
+			if (e.NewItems == null)
+				return;
+
+			foreach (OperationInfo operationInfo in e.NewItems)
+			{
+				operationInfo.PropertyChanged += (infoSender, infoArgs) =>
+				{
+					if (infoArgs.PropertyName == "Progress")
+						UpdateProgress(operationInfo.Progress, 100);
+				};
+			}
 		}
 
 		public MainWindowModel Model

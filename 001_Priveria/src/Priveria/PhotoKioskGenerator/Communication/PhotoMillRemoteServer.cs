@@ -278,6 +278,13 @@ namespace Priveria.PhotoKioskGenerator.Communication
 
             try
             {
+                if (Application.CurrentEvent == null)
+                    return new RemoteOperationResult(RemoteOperationResultCode.Failure, MessageIds.RpcNoEventLoaded, "", MessageTexts.RpcNoEventLoaded);
+
+                // An unknown order number is not an error: the result is Success with no order.
+                var orders = Application.CurrentEvent.Orders.Orders;
+                if (orders.Contains(orderNumber))
+                    order = orders[orderNumber].GetOrderDetails();
 
                 return RemoteOperationResult.Success;
             }
@@ -287,11 +294,28 @@ namespace Priveria.PhotoKioskGenerator.Communication
             }
         }
 
+        /// <summary>
+        /// The products that the current event offers.
+        /// </summary>
         public RemoteOperationResult GetProducts(out ProductDetailsCollection productsDetails)
         {
             productsDetails = null;
 
-            return GetErrorResult(new NotSupportedException("This method is not implemented yet"));
+            try
+            {
+                if (Application.CurrentEvent == null)
+                    return new RemoteOperationResult(RemoteOperationResultCode.Failure, MessageIds.RpcNoEventLoaded, "", MessageTexts.RpcNoEventLoaded);
+
+                productsDetails = new ProductDetailsCollection();
+                foreach (var product in Application.CurrentEvent.ProductsAvailable)
+                    productsDetails.Add(new ProductDetails(product));
+
+                return RemoteOperationResult.Success;
+            }
+            catch (Exception ex)
+            {
+                return GetErrorResult(ex);
+            }
         }
 
         /// <summary>
