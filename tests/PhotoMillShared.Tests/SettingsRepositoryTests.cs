@@ -35,7 +35,8 @@ namespace PhotoMillShared.Tests
             using (var data = new DataFolder())
             {
                 Assert.Throws<KeyNotFoundException>(() => data.Settings.Products["GBR-PHOTO1"]);
-                Assert.False(data.Settings.DeliverySettings.Contains(Guid.NewGuid()));
+                DeliverySettings found;
+                Assert.False(data.Settings.DeliverySettings.TryGetValue(Guid.NewGuid(), out found));
             }
         }
     }

@@ -82,6 +82,22 @@ namespace Priveria.PhotoMill.Model
 
 		#region Overrides of PersistentModelObjectRepository<Guid,TItem,TRepository>
 
+		/// <summary>
+		/// An item's file is named after the item, not its id, so an id is found by enumerating the
+		/// repository once; an id still unknown after that is not in the repository.
+		/// </summary>
+		protected override bool DoTryLoadItem(Guid key, out TItem result)
+		{
+			if (IsEnumerated)
+			{
+				result = null;
+				return false;
+			}
+
+			EnsureIsEnumerated();
+			return TryGetValue(key, out result);
+		}
+
 		protected override string DoGetItemFileName(Guid key)
 		{
 			throw new NotSupportedException("PersistentModelObjectByIdRepository does not support on-demand loading of items by ID");

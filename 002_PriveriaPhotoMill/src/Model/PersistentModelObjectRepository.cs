@@ -180,12 +180,6 @@ namespace Priveria.PhotoMill.Model
         public bool TryGetValue(TKey key, out TItem value)
         {
             bool hasKey = _index.TryGetValue(key, out value);
-            // A key not seen yet may belong to a file on disk that only enumeration can name.
-            if (!hasKey && !IsEnumerated)
-            {
-                EnsureIsEnumerated();
-                hasKey = _index.TryGetValue(key, out value);
-            }
             
             // A null slot triggers a load from disk; a successful load replaces the placeholder,
             // hence allowOverwrite.
