@@ -33,6 +33,19 @@ namespace PhotoMillShared.Tests
         }
 
         [Fact]
+        public void AnEventNameIsMadeSafeForItsFolder()
+        {
+            using (var data = new DataFolder())
+            {
+                data.WritePackages();
+                var pmEvent = new Event(data.Settings) { Name = "Reef/Day" };
+
+                Assert.Equal("Reef_Day", pmEvent.Name);
+                Assert.Equal(Path.Combine(data.Settings.EventsDirectory, "Reef_Day"), pmEvent.ContentDirectory);
+            }
+        }
+
+        [Fact]
         public void ANewEventNeedsTheSevenPackages()
         {
             using (var data = new DataFolder())
