@@ -111,10 +111,7 @@ namespace Priveria.PhotoKioskGenerator.Operations
         /// <exception cref="InvalidOperationException">Thrown if no output path was specified for the conversion</exception>
         private bool ResizeImage(BitmapFrame image, string baseFilename, ImageProcessingJobArguments args, bool forceOverwrite = false)
         {
-            // The filename template only knows the input name and extension placeholders; the
-            // extension is always jpg because the encoder below is always JPEG.
-            var outputFilename = args.OutputFilenameTemplate.Replace("[*InputFileName*]", baseFilename);
-            outputFilename = outputFilename.Replace("[*OutputExtension*]", "jpg");
+            var outputFilename = GetOutputFilename(args, baseFilename);
             var outputPathAbsolute = args.OutputDirectoryAbsolute;
 
             if (string.IsNullOrEmpty(outputPathAbsolute))
@@ -159,6 +156,18 @@ namespace Priveria.PhotoKioskGenerator.Operations
             GC.Collect();
 
             return true;
+        }
+
+        /// <summary>
+        /// The file name a job gives the resized copy of an input file.
+        /// </summary>
+        protected static string GetOutputFilename(ImageProcessingJobArguments args, string baseFilename)
+        {
+            // The filename template only knows the input name and extension placeholders; the
+            // extension is always jpg because the encoder below is always JPEG.
+            var outputFilename = args.OutputFilenameTemplate.Replace("[*InputFileName*]", baseFilename);
+            outputFilename = outputFilename.Replace("[*OutputExtension*]", "jpg");
+            return outputFilename;
         }
 
         /// <summary>

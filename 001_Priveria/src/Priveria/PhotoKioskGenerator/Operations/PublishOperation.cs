@@ -123,12 +123,11 @@ namespace Priveria.PhotoKioskGenerator.Operations
         }
 
         /// <summary>
-        /// The file the resize step wrote for an image, named by the job's output file name template.
+        /// The file the resize step wrote for an image.
         /// </summary>
         private static string GetResizedImagePath(ImageProcessingJobArguments job, ImageCollectionImage image)
         {
-            var filename = job.OutputFilenameTemplate.Replace("[*InputFileName*]", Path.GetFileNameWithoutExtension(image.FilePath)).Replace("[*OutputExtension*]", "jpg");
-            return Path.Combine(job.OutputDirectoryAbsolute, filename);
+            return Path.Combine(job.OutputDirectoryAbsolute, GetOutputFilename(job, Path.GetFileNameWithoutExtension(image.FilePath)));
         }
     }
 }
