@@ -44,6 +44,7 @@ namespace Priveria.PhotoKioskGenerator
 			// own. The binding only sees a value that is already there when the XAML loads.
 			Model = new MainWindowModel((App)Application.Current);
 			InitializeComponent();
+			ctlOrders.Model = Model.OrdersListModel;
 			Model.Application.OperationController.OperationsInfo.CollectionChanged += OnOperationsInfoChanged;
 		}
 

@@ -17,6 +17,7 @@ namespace Priveria.PhotoKioskGenerator.Model
         {
             Application = application;
             Application.PropertyChanged += OnApplicationPropertyChanged;
+            OrdersListModel = new OrdersListModel(application.CurrentEvent);
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -25,7 +26,7 @@ namespace Priveria.PhotoKioskGenerator.Model
 
         /// <summary>
         /// Setting the event hands it to the App, which makes its default collection current, and
-        /// gives the orders list a model over the event's orders.
+        /// to the orders list's model, which lists the event's orders.
         /// </summary>
         public Event CurrentEvent
         {
@@ -34,7 +35,7 @@ namespace Priveria.PhotoKioskGenerator.Model
             {
                 Application.CurrentEvent = value;
                 OnPropertyChanged("CurrentEvent");
-                OrdersListModel = new OrdersListModel(value);
+                OrdersListModel.CurrentEvent = value;
             }
         }
 
