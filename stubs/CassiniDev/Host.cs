@@ -46,6 +46,11 @@ namespace CassiniDev
             private readonly string _requestContentType;
             private readonly byte[] _body;
 
+            public readonly MemoryStream Output = new MemoryStream();
+            public readonly ManualResetEvent Completed = new ManualResetEvent(false);
+            public int Status;
+            public string ContentType;
+
             public WorkerRequest(string path, string page, string query, string verb, string contentType, byte[] body)
                 : base(page, query, TextWriter.Null)
             {
@@ -56,11 +61,6 @@ namespace CassiniDev
                 _body = body;
                 Status = 200;
             }
-
-            public readonly MemoryStream Output = new MemoryStream();
-            public readonly ManualResetEvent Completed = new ManualResetEvent(false);
-            public int Status;
-            public string ContentType;
 
             // SimpleWorkerRequest would take all after the page's first '/' as path info: the whole
             // path is the file path here, as the module's routes expect.
