@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using ICSharpCode.SharpZipLib.Zip;
+using Priveria.PhotoMill.Model.ImageProcessing;
 using Priveria.PhotoMill.NumberSystems;
 using Priveria.PhotoMill.Zip;
 using Xunit;
@@ -54,6 +55,13 @@ namespace PhotoMillShared.Tests
         {
             Assert.Equal("10", OrderNumberSystem.Encode(31));
             Assert.Equal("Y", OrderNumberSystem.Encode(30));
+        }
+
+        [Fact]
+        public void ADateRoundsDownToTheFirstMonthAndDayOfItsBlock()
+        {
+            Assert.Equal(new DateTime(2026, 1, 1), ImageDetails.RoundDateTime(new DateTime(2026, 1, 1), 1, 3, 2, 1, 1));
+            Assert.Equal(new DateTime(2026, 4, 3), ImageDetails.RoundDateTime(new DateTime(2026, 6, 4), 1, 3, 2, 1, 1));
         }
 
         [Fact]

@@ -33,6 +33,26 @@ namespace PhotoMillShared.Tests
         }
 
         [Fact]
+        public void AnEventNamedWithCapitalsIsListedOnceAndFoundById()
+        {
+            using (var data = new DataFolder())
+            {
+                data.WritePackages();
+                var pmEvent = new Event(data.Settings) { Name = "Reef Day", Label = "Reef Day" };
+                pmEvent.Save();
+
+                var settings = data.Reopen();
+                var byName = settings.Events["Reef Day"];
+                Assert.Same(byName, Assert.Single(settings.Events));
+                Assert.Equal(1, settings.Events.Count);
+
+                Event byId;
+                Assert.True(data.Reopen().Events.TryGetValue(pmEvent.Id, out byId));
+                Assert.Equal("Reef Day", byId.Name);
+            }
+        }
+
+        [Fact]
         public void AnEventNameIsMadeSafeForItsFolder()
         {
             using (var data = new DataFolder())

@@ -1,4 +1,8 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using Newtonsoft.Json;
 using Priveria.PhotoMill.Communication;
 using Priveria.PhotoMill.Communication.Model;
 using Priveria.PhotoMill.Model.Orders;
@@ -74,6 +78,22 @@ namespace PhotoMillShared.Tests
 
                 Assert.Equal("Ann", order.Customer.NameFirst);
                 Assert.Equal("9876543210", order.Customer.Phone);
+            }
+        }
+
+        [Fact]
+        public void AnOrderWithChosenImagesLoadsAndHandsItsItemsOn()
+        {
+            using (var data = new DataFolder())
+            {
+                var json = "{\"OrderNumberBase\":\"PX10001\",\"Items\":[{\"ImagesSelected\":[{\"EventImageCollectionId\":\"" + Guid.NewGuid() + "\",\"ImageName\":\"A1\"}]}]}";
+                var serializer = new JsonSerializer { Context = new StreamingContext(StreamingContextStates.Persistence, data.Settings) };
+                var loaded = serializer.Deserialize<Order>(new JsonTextReader(new StringReader(json)));
+                var order = new Order(data.Settings, ValidDetails());
+
+                order.ApplyDetails(loaded, false, false, false, false, true);
+
+                Assert.Equal("A1", Assert.Single(Assert.Single(order.Items).ImagesSelected).ImageName);
             }
         }
 

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Runtime.Serialization;
 using Priveria.PhotoMill.Model.Delivery;
 using Priveria.PhotoMill.Model.Products;
 using Xunit;
@@ -26,6 +28,22 @@ namespace PhotoMillShared.Tests
                 Assert.Same(product, settings.Products[product.Id]);
                 Assert.IsType<UsbMediaDeliverySettings>(foundDelivery);
                 Assert.Equal("USB delivery", foundDelivery.Notes);
+            }
+        }
+
+        [Fact]
+        public void AGroupProductTakesProductsThatSerializeAsACollection()
+        {
+            using (var data = new DataFolder())
+            {
+                var group = new GroupProduct(data.Settings) { Name = "GBR-EXTRAS", Label = "Extras" };
+                group.Products.Add(new ImageProduct(data.Settings) { Name = "GBR-PHOTO1", Label = "1 Photo", Price = 25m });
+
+                using (var stream = new MemoryStream())
+                {
+                    new DataContractSerializer(typeof(ProductCollection)).WriteObject(stream, group.Products);
+                    Assert.Contains("GBR-PHOTO1", System.Text.Encoding.UTF8.GetString(stream.ToArray()));
+                }
             }
         }
 

@@ -50,10 +50,20 @@ namespace Priveria.PhotoMill.Communication
 		{
 			_remoteChannel = _remoteChannelFactory.CreateChannel();
 			var localChannel = _remoteChannel as ICommunicationObject;
-			// A channel from a factory is normally an ICommunicationObject, so this reports
-			// success without any message having been exchanged.
-			if (localChannel != null) return true;
-			return false;
+			if (localChannel == null) return false;
+			// Opening connects to the server, so a server that is not running leaves no channel
+			// and the call reports no response.
+			try
+			{
+				localChannel.Open();
+				return true;
+			}
+			catch (CommunicationException)
+			{
+				localChannel.Abort();
+				_remoteChannel = null;
+				return false;
+			}
 		}
 
 
@@ -64,6 +74,12 @@ namespace Priveria.PhotoMill.Communication
 			// A channel that is already closing counts as closed, and Close is not called on it
 			// again.
 			if (localChannel.State == CommunicationState.Closed || localChannel.State == CommunicationState.Closing) return true;
+			// A faulted channel cannot be closed, only aborted.
+			if (localChannel.State == CommunicationState.Faulted)
+			{
+				localChannel.Abort();
+				return true;
+			}
 
 			localChannel.Close(TimeSpan.FromMilliseconds(3000));
 			var result = localChannel.State == CommunicationState.Closed;
@@ -99,7 +115,8 @@ namespace Priveria.PhotoMill.Communication
 
 		private RemoteOperationResult EnsureRemoteChannel()
 		{
-			if (_remoteChannel == null) Connect();
+			// A channel faulted by a failed call or a server restart is replaced by a new connection.
+			if (_remoteChannel == null || (_remoteChannel as ICommunicationObject)?.State == CommunicationState.Faulted) Connect();
 			// A connection failure is turned into a failure result, so callers only need to check
 			// IsSuccess.
 			if (_remoteChannel == null) return new RemoteOperationResult(RemoteOperationResultCode.Failure, MessageIds.RpcNoResponse, "", MessageTexts.RpcNoResponse);

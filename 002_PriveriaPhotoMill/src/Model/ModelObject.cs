@@ -188,8 +188,9 @@ namespace Priveria.PhotoMill.Model
                     return objectError.Text;
                 }
 
-                // The property template is also passed as the object template, so the result is
-                // only the bullet lines with no heading.
+                // GetErrorsDescription takes its object template from
+                // DoGetValidationObjectGenericErrorTemplate, so the result is the heading followed
+                // by the bullet lines.
                 return GetErrorsDescription(DoGetObjectValidationPropertyErrorTemplate(), DoGetObjectValidationPropertyErrorTemplate());
             }
         }

@@ -38,7 +38,9 @@ namespace Priveria.PhotoMill.Model
 
         protected PersistentModelObjectRepository(ApplicationSettings applicationSettings)
         {
-            _index = new Dictionary<TKey, TItem>();
+            // Keys differing only in case share one file (DoGetItemFileName), so string keys are
+            // compared ignoring case, and a key read from a file name finds its item.
+            _index = typeof(TKey) == typeof(string) ? new Dictionary<TKey, TItem>((IEqualityComparer<TKey>)StringComparer.OrdinalIgnoreCase) : new Dictionary<TKey, TItem>();
             ApplicationSettings = applicationSettings;
         }
 
@@ -327,9 +329,10 @@ namespace Priveria.PhotoMill.Model
             {
                 // If we don't need to overwrite, get the name and test to see if it's in the cache (before loading)
                 TKey key;
-                // A key read from the file name avoids deserialising files whose key is already
-                // cached.
-                if (!replaceExisting && DoTryGetItemKey(file, out key) && Contains(key))
+                TItem cached;
+                // A key read from the file name avoids deserialising files whose item is already
+                // loaded; a key known only as an unloaded placeholder is loaded below.
+                if (!replaceExisting && DoTryGetItemKey(file, out key) && _index.TryGetValue(key, out cached) && cached != null)
                 {
                     keys.Add(key);
                     continue;
@@ -340,7 +343,7 @@ namespace Priveria.PhotoMill.Model
                 if (item != null)
                 {
                     key = DoGetItemKey(item);
-                    if (!replaceExisting && Contains(key))
+                    if (!replaceExisting && _index.TryGetValue(key, out cached) && cached != null)
                     {
                         keys.Add(key);
                     }
@@ -361,6 +364,8 @@ namespace Priveria.PhotoMill.Model
         protected int UnregisterStaleItems(HashSet<TKey> keys)
         {
             int count = 0;
+            // The keys are compared as the index compares them.
+            keys = new HashSet<TKey>(keys, _index.Comparer);
             // Copies the keys first because UnregisterItem modifies the dictionary during the
             // loop.
             foreach (var key in _index.Keys.ToArray())

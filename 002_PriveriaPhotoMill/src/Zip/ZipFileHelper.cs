@@ -24,7 +24,17 @@ namespace Priveria.PhotoMill.Zip
             // make the entries relative to the starting folder.
             int folderOffset = folderName.Length + (folderName.EndsWith("\\") ? 0 : 1);
 
-            CompressFolder(folderName, zipStream, folderOffset, excludedFolders);
+            try
+            {
+                CompressFolder(folderName, zipStream, folderOffset, excludedFolders);
+            }
+            catch
+            {
+                // An archive that cannot be completed is closed and removed, not left half-written.
+                fsOut.Dispose();
+                File.Delete(outPathname);
+                throw;
+            }
 
             zipStream.IsStreamOwner = true;
             zipStream.Close();

@@ -99,9 +99,8 @@ namespace Priveria.PhotoMill.Model.ImageCollections
 					for (var i = 0; i < metadata.Keywords.Count; i++)
 					{
 						var keyword = metadata.Keywords[i];
-						// A keyword repeated in the metadata makes Dictionary.Add throw, which
-						// fails the whole import.
-						ImageKeywords.Add(keyword, keyword);
+						// A keyword repeated in the metadata is kept once.
+						ImageKeywords[keyword] = keyword;
 					}
 				}
 				ImageCameraManufacturer = metadata.CameraManufacturer;
@@ -110,8 +109,8 @@ namespace Priveria.PhotoMill.Model.ImageCollections
 			}
 
 			// The fingerprint combines size and date taken, so 2048 bytes taken at 14:05 gives
-			// "2048_yyyy-MM-dd/02:05:00"; hh is a 12-hour clock.
-			FileFingerprint = string.Format("{0}_{1}", FileSize.ToString("G"), ImageDateTaken.ToString("yyyy-MM-dd/hh:mm:ss"));
+			// "2048_yyyy-MM-dd/14:05:00"; HH is a 24-hour clock.
+			FileFingerprint = string.Format("{0}_{1}", FileSize.ToString("G"), ImageDateTaken.ToString("yyyy-MM-dd/HH:mm:ss"));
 		}
 
 		[DataMember]

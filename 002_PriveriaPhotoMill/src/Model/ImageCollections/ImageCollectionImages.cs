@@ -154,6 +154,10 @@ namespace Priveria.PhotoMill.Model.ImageCollections
 		/// <param name="image">The image.</param>
         public void RegisterImage( ImageCollectionImage image )
         {
+            // The first lookup creates the collections and loads the catalog, which may already
+            // hold this image's file; an image found there is not registered twice.
+            if ( Contains( image ) )
+                return;
             DataLocker.SetThreadSafeValue( DoRegisterImage,
                                            image );
         }
@@ -250,8 +254,7 @@ namespace Priveria.PhotoMill.Model.ImageCollections
                 register[0] = image;
             }
 
-            // CollectionIndex is the position at append time; the later sort can move the image
-            // without updating this value.
+            // CollectionIndex is the position at append time; the later sort renumbers it.
             image.CollectionIndex = _images.Count;
             _images.Add( image );
             // The sort is deferred until the next EnsureImagesCollections, so a burst of
@@ -352,10 +355,22 @@ namespace Priveria.PhotoMill.Model.ImageCollections
             if ( shouldRefresh ) Refresh();
             if ( _imagesNeedsSort )
             {
-                // The sort runs outside the write lock and changes _images in place, so a reader
-                // on another thread can see it mid-sort.
-                _images.Sort( ImagesComparer );
-                _imagesNeedsSort = false;
+                // The sort changes _images in place, so it runs under the write lock, and each
+                // image's CollectionIndex follows its new position.
+                bool wasLocked;
+                DataLocker.EnsureWriteLock( out wasLocked );
+                try
+                {
+                    _images.Sort( ImagesComparer );
+                    for ( int n = 0 ; n < _images.Count ; n++ )
+                        _images[n].CollectionIndex = n;
+                    _imagesNeedsSort = false;
+                }
+                finally
+                {
+                    if ( wasLocked )
+                        DataLocker.ExitWriteLock();
+                }
             }
         }
 

@@ -312,9 +312,11 @@ namespace Priveria.PhotoMill.Model.ImageProcessing
         }
 
         /// <summary>
-        /// Each part is moved down to a multiple of its resolution. A resolution of 1 leaves the
-        /// part unchanged, and 0 or less subtracts the whole part. For example, minute 47 with a
-        /// resolution of 15 becomes 45, and second 33 with a resolution of 0 becomes 0.
+        /// Each part is moved down to the start of its block of resolution units; months and days
+        /// count from 1, so their blocks start at 1. A resolution of 1 leaves the part unchanged,
+        /// and 0 or less subtracts the whole part. For example, minute 47 with a resolution of 15
+        /// becomes 45, month 2 with a resolution of 3 becomes 1, and second 33 with a resolution
+        /// of 0 becomes 0.
         /// </summary>
         public static DateTime RoundDateTime(
             DateTime value,
@@ -345,7 +347,7 @@ namespace Priveria.PhotoMill.Model.ImageProcessing
             }
             else if (monthResolution > 1)
             {
-                value = value.AddMonths(-(value.Month % monthResolution));
+                value = value.AddMonths(-((value.Month - 1) % monthResolution));
             }
 
             if (dayResolution <= 0)
@@ -354,7 +356,7 @@ namespace Priveria.PhotoMill.Model.ImageProcessing
             }
             else if (dayResolution > 1)
             {
-                value = value.AddDays(-(value.Day % dayResolution));
+                value = value.AddDays(-((value.Day - 1) % dayResolution));
             }
 
             if (hourResolution <= 0)

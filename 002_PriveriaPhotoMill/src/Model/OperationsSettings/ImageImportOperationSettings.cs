@@ -26,13 +26,12 @@ namespace Priveria.PhotoMill.Model.OperationsSettings
         {
           return;
         }
-        // The value is stored before the existence check, so a failed set still leaves the new
-        // path in place.
-        _inputDirectory = value;
-        if (!Directory.Exists(_inputDirectory))
+        // The value is checked before it is stored, so a failed set keeps the previous path.
+        if (!Directory.Exists(value))
         {
-          throw new ArgumentOutOfRangeException("value", string.Format("The folder {0} does not exist, or cannot be accessed", _inputDirectory));
+          throw new ArgumentOutOfRangeException("value", string.Format("The folder {0} does not exist, or cannot be accessed", value));
         }
+        _inputDirectory = value;
 
         OnPropertyChanged("InputDirectory");
       }

@@ -246,10 +246,15 @@ namespace Priveria.PhotoMill.Model.Orders
                }
 
                // The customer is updated in place, so existing references to it see the new
-               // values. Items are never copied here, even when applyItems is true.
+               // values. Items are shared with the other order, as Copy shares them.
                if(applyContactIdProperties || applyContactUserProperties)
                {
                     this.Customer.ApplyDetails(order.Customer, applyContactIdProperties, applyContactUserProperties);
+               }
+
+               if(applyItems)
+               {
+                    this.Items = order.Items;
                }
           }
 

@@ -74,9 +74,9 @@ namespace Priveria.PhotoMill.Model.Orders
         {
             get
             {
-                // Throws while EventImageCollection is unset, as after deserialisation, and the
-                // collection relies on this as its key.
-                return EventImageCollection.Collection.Name + @"/" + ImageName;
+                // The collection relies on this as its key. After deserialisation
+                // EventImageCollection is unset, so the persisted EventImageCollectionId stands in.
+                return (EventImageCollection != null ? EventImageCollection.Collection.Name : EventImageCollectionId.ToString()) + @"/" + ImageName;
             }
         }
 

@@ -18,6 +18,7 @@ namespace Priveria.PhotoMill.Model.Products
 		/// <param name="applicationSettings">The application settings.</param>
         public GroupProduct( ApplicationSettings applicationSettings ) : base( applicationSettings )
         {
+            Products = new ProductCollection();
         }
 
 		/// <summary>Gets the type (normal,addon,group,virtual or hidden).</summary>

@@ -125,7 +125,7 @@ namespace Priveria.PhotoMill.Model.Products
 		public ProductOptionGroupCollection Options { get; private set; }
 	}
 
-	[DataContract]
+	[CollectionDataContract]
 	public sealed class ProductCollection : KeyedCollection<Guid, Product>
 	{
 		protected override Guid GetKeyForItem(Product item)
