@@ -179,7 +179,7 @@ namespace PhotoKioskGenerator
            /* GBR-PHOTO-3 PACKAGE */
             id = new Guid("{563D1893-B6C5-4C41-B09E-3081629898C1}");
             code = "GBR-PHOTO3"; label = "GBR 3 Photo Package";
-            description = "Includes your choice of up to three photos on a souvenir USB thumb drive, plus 100 bonus reef images"; minImages = 3; maxImages = 3;
+            description = "Includes your choice of up to three photos on a souvenir USB thumb drive, plus 20 bonus reef images"; minImages = 3; maxImages = 3;
             price = 55m; bonusImageCount = 20;
             usbDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_USB_L1;
             inetDeliverySettingsGuid = DELIVERY_SETTINGS_ID_GBR_INET_L1; usbAdditionalPrice = 15m;

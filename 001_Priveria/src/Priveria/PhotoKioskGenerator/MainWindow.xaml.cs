@@ -521,19 +521,31 @@ namespace Priveria.PhotoKioskGenerator
 			ctlArchiveIndicator.Visibility = Visibility.Visible;
 			UiServices.DoEvents();
 
-			// Create delivery settings and product templates
-			foreach (DeliverySettings ds in Model.Application.Settings.DeliverySettings)
-				ds.Archive(archiveContext);
+			// A failed copy, such as a full or removed drive, is reported, and the drive list comes
+			// back either way.
+			try
+			{
+				// Create delivery settings and product templates
+				foreach (DeliverySettings ds in Model.Application.Settings.DeliverySettings)
+					ds.Archive(archiveContext);
 
-			foreach (Product product in Model.Application.Settings.Products)
-				product.Archive(archiveContext);
+				foreach (Product product in Model.Application.Settings.Products)
+					product.Archive(archiveContext);
 
-			// Archive Event
-			Model.CurrentEvent.Archive(archiveContext);
-
-			ctlArchiveDrives.Visibility = Visibility.Visible;
-			ctlArchiveIndicator.Visibility = Visibility.Hidden;
-			UiServices.DoEvents();
+				// Archive Event
+				Model.CurrentEvent.Archive(archiveContext);
+			}
+			catch (Exception exception)
+			{
+				ExceptionHandler.DisplayException(exception, this, "There was an error while archiving the event");
+				return;
+			}
+			finally
+			{
+				ctlArchiveDrives.Visibility = Visibility.Visible;
+				ctlArchiveIndicator.Visibility = Visibility.Hidden;
+				UiServices.DoEvents();
+			}
 
 			// The reported folder comes from the same ArchiveContext, so it matches where the
 			// event was written.

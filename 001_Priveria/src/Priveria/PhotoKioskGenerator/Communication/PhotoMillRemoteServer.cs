@@ -68,7 +68,7 @@ namespace Priveria.PhotoKioskGenerator.Communication
         Thread _listenThread;
 
         /// <summary>
-        /// Calling Start again aborts the current listen thread first, so at most one host is
+        /// Calling Start again stops the current listen thread first, so at most one host is
         /// opened by this path.
         /// </summary>
         public void Start()
@@ -83,12 +83,15 @@ namespace Priveria.PhotoKioskGenerator.Communication
 
         /// <summary>
         /// Abort lands in ListenOnThread's catch, which resets it so the thread ends normally and
-        /// the finally closes the host.
+        /// the finally closes the host. Stop waits for that, so the host is closed when it returns.
         /// </summary>
         public void Stop()
         {
             if (_listenThread != null)
+            {
                 _listenThread.Abort();
+                _listenThread.Join();
+            }
         }
 
         /// <summary>
@@ -107,8 +110,8 @@ namespace Priveria.PhotoKioskGenerator.Communication
         }
 
         /// <summary>
-        /// Close is only attempted when Opened; a faulted host is left unclosed and only loses the
-        /// handler.
+        /// Close is only attempted when Opened; any other host, a faulted one among them, is
+        /// aborted so its listener is released.
         /// </summary>
         void CloseServiceHost(ServiceHost host)
         {
@@ -117,6 +120,8 @@ namespace Priveria.PhotoKioskGenerator.Communication
 
                 if (host.State == CommunicationState.Opened)
                     host.Close();
+                else
+                    host.Abort();
 
                     host.Faulted -= OnServiceHostFaulted;
         }

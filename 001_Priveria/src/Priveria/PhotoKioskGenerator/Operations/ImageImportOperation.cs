@@ -130,7 +130,8 @@ namespace Priveria.PhotoKioskGenerator.Operations
         /// <summary>
         /// Builds the name as the capture time as HHmm plus an encoded count of catalog files
         /// already starting with that prefix, e.g. a third 14:05 photo is named from "1405" and the
-        /// encoded value of 2.
+        /// encoded value of 2. Where a file was removed and that name is taken, the count goes up
+        /// until the name is free.
         /// </summary>
         private string GetUniqueFilename(ImageCollectionImage image, ImageCollectionImages collectionImages)
         {
@@ -138,18 +139,24 @@ namespace Priveria.PhotoKioskGenerator.Operations
             // by the encoded count.
             var basename = image.ImageDateTaken > DateTime.MinValue? image.ImageDateTaken.ToString("HHmm") : "0000";
             var exitingDirFiles = Directory.GetFiles(collectionImages.ImageCatalogPath, basename + @"*.jpg");
-            var ext = PhotoMill.NumberSystems.PhotoNumberSystem.Encode(exitingDirFiles.Length);
-
-            // Multi-character encodings are reversed so the fastest-changing character comes
-            // first; single characters need no change.
-            if (ext.Length > 1)
+            var count = exitingDirFiles.Length;
+            string targetFilename;
+            do
             {
-                var arr = ext.ToCharArray();
-                Array.Reverse(arr);
-                ext = new string(arr);
-            }
+                var ext = PhotoMill.NumberSystems.PhotoNumberSystem.Encode(count++);
 
-            var targetFilename = basename + ext + ".jpg";
+                // Multi-character encodings are reversed so the fastest-changing character comes
+                // first; single characters need no change.
+                if (ext.Length > 1)
+                {
+                    var arr = ext.ToCharArray();
+                    Array.Reverse(arr);
+                    ext = new string(arr);
+                }
+
+                targetFilename = basename + ext + ".jpg";
+            }
+            while (File.Exists(Path.Combine(collectionImages.ImageCatalogPath, targetFilename)));
             return targetFilename;
         }
     }

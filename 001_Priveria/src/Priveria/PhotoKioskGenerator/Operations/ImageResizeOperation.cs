@@ -45,9 +45,8 @@ namespace Priveria.PhotoKioskGenerator.Operations
         {
             var resizeList = ImageResizeOperationSettings.JobsArguments.InputImages;
             var jobsArguments = ImageResizeOperationSettings.JobsArguments;
-            // The progress total counts every image against every enabled job, but jobs skipped by
-            // the filter never increment processedWorkItems, so the bar can finish short of the
-            // total.
+            // The progress total counts every image against every enabled job; a job skipped by
+            // the filter counts as processed, so the bar reaches the total.
             var totalWorkItems = GetProgressTotalWorkItems(resizeList, jobsArguments);
             var processedWorkItems = 0;
 
@@ -87,6 +86,7 @@ namespace Priveria.PhotoKioskGenerator.Operations
                             if (!job.IsImageFilterMatched(image))
                             {
                                 AppendResultLog($@"- Skipping ""{job.GalleryFormatName}"" size (excluded by filter)", endOfLine: true);
+                                processedWorkItems++;
                                 continue;
                             }
 

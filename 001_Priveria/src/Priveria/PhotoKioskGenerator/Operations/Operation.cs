@@ -40,7 +40,7 @@ namespace Priveria.PhotoKioskGenerator.Operations
         /// <summary>
         /// Order matters. Settings must be set before the controller, because registering with the
         /// controller can read this operation. Start and finish times use MaxValue to mean "not
-        /// yet".
+        /// yet", and the expiry uses it to mean "none set".
         /// </summary>
         protected Operation(OperationController controller, String label, ModelObject operationSettings)
         {
@@ -56,9 +56,10 @@ namespace Priveria.PhotoKioskGenerator.Operations
             // assigning the controller in here causes the operation to be registered with the controller
             Controller = controller;
 
-            // operation is not yet started or finished
+            // operation is not yet started or finished, and has no explicit expiry
             SetTimeStarted(DateTime.MaxValue, false);
             SetTimeFinished(DateTime.MaxValue, false);
+            SetTimeExpiry(DateTime.MaxValue, false);
         }
 
         public Guid Id

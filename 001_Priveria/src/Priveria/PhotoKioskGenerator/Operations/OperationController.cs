@@ -211,7 +211,16 @@ namespace Priveria.PhotoKioskGenerator.Operations
         public void Dispose()
         {
             if (_operationsDispatcherThread != null)
+            {
                 _operationsDispatcherThread.Abort();
+                // The dispatcher uses the lock and the wait handle, so they are released after it ends.
+                _operationsDispatcherThread.Join();
+            }
+
+            foreach (var operation in OperationsByOrder)
+                operation.OperationChanged -= OnOperationChanged;
+            _operationsDispatcherWaitHandle.Dispose();
+            _operationsLocker.Dispose();
         }
 
         #endregion
