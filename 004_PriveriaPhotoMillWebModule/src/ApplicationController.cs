@@ -136,6 +136,7 @@ namespace Priveria.PhotoMill.WebModule
                     string.Format("<p style=\"color:red;\">Error Sending Text to PhotoMill: \"{0}\"</p>", 
                     sendTextResult.MessagesText));
             }
+            photoMill.Dispose();
 
             result.Body.Append("<p>Application Domains:</p>");
             var domains = AppExtensions.LoadedDomains;

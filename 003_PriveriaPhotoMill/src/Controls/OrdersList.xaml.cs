@@ -134,9 +134,10 @@ namespace Priveria.PhotoMill.Controls {
 			}
 			catch (Exception ex) {
 				
-				// Exceptions are shown to the user and swallowed, leaving SaveResult as whatever
-				// it held before.
+				// Exceptions are shown to the user and reported to the window as a failed save.
 				ExceptionHandler.DisplayException(ex, Application.Current.MainWindow, "There was an error applying your changes", true);
+				e.SaveErrorMessage = "There was an error applying your changes";
+				e.SaveResult = ContainerWindowSaveResult.Failure;
 			}
 		}
 		#endregion New Order
