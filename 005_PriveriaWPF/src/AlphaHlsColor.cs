@@ -96,8 +96,8 @@ namespace Priveria.WPF
 
         private decimal ComponentFromHue(decimal m1, decimal m2, decimal h)
         {
-            // Wraps h into 0..1, since the third-turn offsets can push it to about -0.33 or 1.33.
-            h = (h + 1) % 1;
+            // Wraps h into 0..1, whatever the hue and the third-turn offsets added to it.
+            h = (h % 1 + 1) % 1;
             if ((h * 6) < 1)
             {
                 return m1 + (m2 - m1) * 6 * h;

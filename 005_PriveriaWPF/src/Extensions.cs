@@ -15,7 +15,12 @@ namespace Priveria.WPF
         {
             var topLeft = transform.Transform(rect.TopLeft);
             var bottomRight = transform.Transform(rect.BottomRight);
-            return new Rect(topLeft, bottomRight);
+            // A rotation that is not a multiple of 90 degrees moves the other two corners outside
+            // these two, so the bounds take in all four.
+            var bounds = new Rect(topLeft, bottomRight);
+            bounds.Union(transform.Transform(rect.TopRight));
+            bounds.Union(transform.Transform(rect.BottomLeft));
+            return bounds;
         }
 
         /// <summary>

@@ -36,14 +36,17 @@ namespace Priveria.WPF.Controls
             // Loaded event and uses the first Button child found.
             var textBoxParent = textBox.TryFindVisualParent<Panel>();
             if (textBoxParent == null) return;
-            textBoxParent.Loaded += (sender, e) => 
+            RoutedEventHandler onLoaded = null;
+            onLoaded = (sender, e) => 
             {
                 var button = textBoxParent.Children.Cast<object>().FirstOrDefault(x => x is Button) as Button; 
                 if (button == null) {
                     return;
                 }
-                // The filter is captured at attach time. Each later Filter change adds one more
-                // Loaded and Click handler, and nothing is unsubscribed.
+                // The button is wired once: its Click handler stays when the panel is unloaded,
+                // so later loads of the panel add nothing. The filter is captured at attach time.
+                // Each later Filter change adds one more Click handler.
+                textBoxParent.Loaded -= onLoaded;
                 string filter = (string)args.NewValue;
                 button.Click += (s, _e) =>
                 {
@@ -52,6 +55,7 @@ namespace Priveria.WPF.Controls
                         textBox.Text = dlg.FileName;
                 };
             };
+            textBoxParent.Loaded += onLoaded;
         }
     }
 }

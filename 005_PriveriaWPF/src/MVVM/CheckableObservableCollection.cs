@@ -70,8 +70,15 @@ namespace Priveria.WPF.MVVM
             switch (e.Action)
             {
                 // Replace and Reset carry no reliable per-item delta here, so CheckedValues is
-                // rebuilt from the whole list.
+                // rebuilt from the whole list. A replaced wrapper is detached and its replacement
+                // attached, as on Remove and Add.
                 case NotifyCollectionChangedAction.Replace:
+                    foreach (CheckableItemWrapper<T> itemWrapper in e.OldItems)
+                        itemWrapper.Parent = null;
+                    foreach (CheckableItemWrapper<T> itemWrapper in e.NewItems)
+                        itemWrapper.Parent = this;
+                    RefreshCheckedValues();
+                    break;
                 case NotifyCollectionChangedAction.Reset:
                     RefreshCheckedValues();
                     break;
@@ -97,7 +104,7 @@ namespace Priveria.WPF.MVVM
         }
 
         /// <summary>
-        /// Rebuild keeps list order; replaced wrappers do not get Parent set or cleared here.
+        /// Rebuild keeps list order; Parent is set or cleared by the caller.
         /// </summary>
         private void RefreshCheckedValues()
         {

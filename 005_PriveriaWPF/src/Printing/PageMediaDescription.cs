@@ -85,18 +85,18 @@ namespace Priveria.WPF.Printing
         }
 
         /// <summary>
-        /// Label adds to the hash case-sensitively while Equals compares labels ignoring case, so
-        /// equal objects can hash differently.
+        /// Label adds to the hash ignoring case, as Equals compares it, and Size by its name,
+        /// since PageMediaSize has no value hash of its own, so equal objects hash alike.
         /// </summary>
         public override int GetHashCode()
         {
             int hash = 17;
 
             if (Label != null)
-                hash = hash*31 + Label.GetHashCode();
+                hash = hash*31 + StringComparer.InvariantCultureIgnoreCase.GetHashCode(Label);
 
             if (Size != null)
-                hash = hash*31 + Size.GetHashCode();
+                hash = hash*31 + Size.PageMediaSizeName.GetHashCode();
 
             return hash;
         }
@@ -106,9 +106,9 @@ namespace Priveria.WPF.Printing
             if (obj == null)
                 return false;
 
-            // This goes through Equals(object), so a null Size on the other side ends in
-            // Equals(PageMediaSize) returning false.
-            if (!Equals(obj.Size))
+            // Two descriptions without a Size match on size; where only one has a Size,
+            // Equals(PageMediaSize) returns false.
+            if ((Size != null || obj.Size != null) && !Equals(obj.Size))
                 return false;
 
             if (String.Compare(Label, obj.Label, StringComparison.InvariantCultureIgnoreCase) != 0)
@@ -119,11 +119,10 @@ namespace Priveria.WPF.Printing
 
         public bool Equals(PageMediaSize obj)
         {
-            if ((object) obj == null)
+            // A description built with the parameterless constructor has no Size to match.
+            if ((object) obj == null || Size == null)
                 return false;
 
-            // Size must be non-null here; a description built with the parameterless constructor
-            // throws on this line.
             if (obj.PageMediaSizeName != Size.PageMediaSizeName)
                 return false;
 

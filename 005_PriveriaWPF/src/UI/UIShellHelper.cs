@@ -10,7 +10,8 @@ namespace Priveria.WPF.UI
     {
         /// <summary>
         /// Accepts only absolute file URIs on this machine. UNC paths to other hosts and relative
-        /// paths fail with a message. Returns true only after the shell was asked to open the path.
+        /// paths fail with a message, as does a folder that cannot be created. An existing file is
+        /// opened too. Returns true only after the shell was asked to open the path.
         /// </summary>
         public static bool OpenDirectory(string directory, bool autoCreate)
         {
@@ -19,12 +20,27 @@ namespace Priveria.WPF.UI
 
             if (result && uriResult != null && uriResult.IsFile && uriResult.IsLoopback)
             {
-                if (!Directory.Exists(directory))
+                if (!Directory.Exists(directory) && !File.Exists(directory))
                 {
                     // With autoCreate, a missing folder and any missing parents are created before
                     // it is opened.
                     if (autoCreate)
-                        Directory.CreateDirectory(directory);
+                    {
+                        try
+                        {
+                            Directory.CreateDirectory(directory);
+                        }
+                        catch (Exception ex)
+                        {
+                            MessageBox.Show(
+                                string.Format("The folder \"{0}\" could not be created: {1}", directory, ex.Message),
+                                "Cannot open location",
+                                MessageBoxButton.OK,
+                                MessageBoxImage.Warning);
+
+                            return false;
+                        }
+                    }
                     else
                     {
                         MessageBox.Show(

@@ -44,9 +44,10 @@ namespace Priveria.WPF.DataBinding.Validation
                 //empty values are usually caught by simpler rules... but not always...
                 return this.EmptyIsAllowed ? new ValidationResult(true, null) : new ValidationResult(false, "This field is required. You must enter a number");
             }
-            else if (!Double.TryParse(value.ToString(), out doubleValue))
+            else if (!Double.TryParse(value.ToString(), NumberStyles.Float | NumberStyles.AllowThousands, cultureInfo, out doubleValue)
+                || Double.IsNaN(doubleValue) || Double.IsInfinity(doubleValue))
             {
-                //not a valid float
+                //not a valid float, read in the binding's culture; NaN and infinity are no numbers to range check
                 return new ValidationResult(false, "You must enter a valid number");
             }
             else if (!FractionIsAllowed && Math.Abs(doubleValue % 1.0) > 1e-07)

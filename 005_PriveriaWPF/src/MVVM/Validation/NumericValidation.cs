@@ -48,8 +48,9 @@ namespace Priveria.WPF.MVVM.Validation
             double intValue;
 
             // Parsing uses the current thread culture, not cultureInfo, which is used only for
-            // formatting messages.
-            if (!double.TryParse(value.ToString(), out intValue))
+            // formatting messages. NaN and infinity would pass every range and fraction check, so
+            // they are refused here.
+            if (!double.TryParse(value.ToString(), out intValue) || double.IsNaN(intValue) || double.IsInfinity(intValue))
             {
                 errored.Add(ErrorCode_NotANumber, "You must enter a valid number");
                 return false;
