@@ -2,6 +2,10 @@ using System;
 using System.IO;
 using Priveria.PhotoMill.Model;
 using Priveria.PhotoMill.Model.Products;
+using Xunit;
+
+// Mono has crashed natively when two test classes JIT and load assemblies at once; the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace PhotoMillShared.Tests
 {
