@@ -10,7 +10,7 @@ state=${PHOTOMILL_HOST_STATE:-/tmp/photomill-gallery-host}
 case "${1:-}" in
 layout)
     dir=$2
-    templates="$here/../../001_Priveria/Templates"
+    templates="$here/../../PhotoKioskGenerator/Templates"
     mkdir -p "$dir/bin"
     cp -r "$templates/htdocs/." "$dir/"
     [ -e "$dir/index.htm" ] || cp "$templates/page_construction.htm" "$dir/index.htm"
