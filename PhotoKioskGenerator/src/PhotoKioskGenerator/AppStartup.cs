@@ -70,7 +70,7 @@ namespace PhotoKioskGenerator
         {
             // App.Current can be null here, for example when this is reached from Main before any
             // App exists, so both it and MainWindow are checked before Activate.
-            var app = (App)App.Current;
+            var app = App.Current;
             if (app != null && app.MainWindow != null)
             {
                 app.MainWindow.Activate();

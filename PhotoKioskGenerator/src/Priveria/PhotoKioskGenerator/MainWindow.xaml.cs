@@ -305,10 +305,10 @@ namespace Priveria.PhotoKioskGenerator
 			OperationsPanelExpander.IsExpanded = true;
 			// The new operation is not stored. It is given the controller when constructed, and
 			// the publish operation below is created after it, in that order.
-			new ImageImportOperation(((App)Application.Current).OperationController, importSettings);
+			new ImageImportOperation(Model.Application.OperationController, importSettings);
 
 			if (publishSettings != null)
-				new PublishOperation(((App)Application.Current).OperationController, publishSettings);
+				new PublishOperation(Model.Application.OperationController, publishSettings);
 
 		}
 
@@ -350,7 +350,7 @@ namespace Priveria.PhotoKioskGenerator
 			}
 
 			OperationsPanelExpander.IsExpanded = true;
-			new PublishOperation(((App)Application.Current).OperationController, publishSettings);
+			new PublishOperation(Model.Application.OperationController, publishSettings);
 		}
 
 		private void btOpenAllDirectory_Click(object sender, RoutedEventArgs e)
@@ -448,8 +448,7 @@ namespace Priveria.PhotoKioskGenerator
 			{
 				EnsurePathExists = true,
 				EnsureFileExists = false,
-				AllowNonFileSystemItems
-				 = true,
+				AllowNonFileSystemItems = true,
 				Multiselect = false,
 				IsFolderPicker = true,
 				InitialDirectory = Model.CurrentCollection.SlideshowInterstitialSlidePath,

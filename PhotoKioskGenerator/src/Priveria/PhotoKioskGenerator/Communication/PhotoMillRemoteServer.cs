@@ -118,12 +118,12 @@ namespace Priveria.PhotoKioskGenerator.Communication
             if (host == null)
                 return;
 
-                if (host.State == CommunicationState.Opened)
-                    host.Close();
-                else
-                    host.Abort();
+            if (host.State == CommunicationState.Opened)
+                host.Close();
+            else
+                host.Abort();
 
-                    host.Faulted -= OnServiceHostFaulted;
+            host.Faulted -= OnServiceHostFaulted;
         }
 
         /// <summary>

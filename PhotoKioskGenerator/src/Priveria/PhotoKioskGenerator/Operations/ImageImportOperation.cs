@@ -49,9 +49,9 @@ namespace Priveria.PhotoKioskGenerator.Operations
                 throw new InvalidOperationException("Internal Error: Cannot process Image Import Operation: Image Collection has not been initialised with collection data");
             }
 
-            // When MoveFiles is true this flag selects File.Move, not File.Copy, so a true value
-            // removes the source files from the input directory.
-            var copyMode = ImageImportOperationSettings.MoveFiles;
+            // When MoveFiles is true, File.Move is used, not File.Copy, so the source files are
+            // removed from the input directory.
+            var moveFiles = ImageImportOperationSettings.MoveFiles;
 
             // The input directory is recorded and saved before any file is touched, so it persists
             // even if the loop is cancelled or throws part-way.
@@ -92,7 +92,7 @@ namespace Priveria.PhotoKioskGenerator.Operations
                 var targetFilename = GetUniqueFilename(image, collectionImages);
                 var destinationPath = Path.Combine(collectionImages.ImageCatalogPath, targetFilename);
 
-                if (copyMode)
+                if (moveFiles)
                 {
                     File.Move(projectFilePath, destinationPath);
                     AppendResultLog("File \"{0}\" successfully MOVED into the collection as {1}.", new object[] { sourceFilename, targetFilename });
@@ -119,7 +119,7 @@ namespace Priveria.PhotoKioskGenerator.Operations
             // importFailures is never incremented here, so the failure line always reports zero.
             resultMessage = $"Image import complete" +
                             $"\r\n{previouslyImportedImageCount} previously imported images were skipped" +
-                            $"\r\n{(copyMode ? filesMoved : filesCopied)} images {(copyMode ? "moved" : "copied")} into the collection" +
+                            $"\r\n{(moveFiles ? filesMoved : filesCopied)} images {(moveFiles ? "moved" : "copied")} into the collection" +
                             $"\r\n{importFailures} images failed to import";
 
             AppendResultLog(resultMessage);
@@ -138,8 +138,8 @@ namespace Priveria.PhotoKioskGenerator.Operations
             // Images with no capture date all share the "0000" prefix, so they are told apart only
             // by the encoded count.
             var basename = image.ImageDateTaken > DateTime.MinValue? image.ImageDateTaken.ToString("HHmm") : "0000";
-            var exitingDirFiles = Directory.GetFiles(collectionImages.ImageCatalogPath, basename + @"*.jpg");
-            var count = exitingDirFiles.Length;
+            var existingDirFiles = Directory.GetFiles(collectionImages.ImageCatalogPath, basename + @"*.jpg");
+            var count = existingDirFiles.Length;
             string targetFilename;
             do
             {

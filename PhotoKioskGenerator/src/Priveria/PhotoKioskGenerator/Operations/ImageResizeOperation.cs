@@ -74,11 +74,11 @@ namespace Priveria.PhotoKioskGenerator.Operations
                         var jpegDecoder = BitmapDecoder.Create(largeImageStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.None);
                         var largeImage = jpegDecoder.Frames[0];
 
-                        for (var oi = 0; oi < jobsArguments.Count; oi++)
+                        for (var jobIndex = 0; jobIndex < jobsArguments.Count; jobIndex++)
                         {
                             // Entries that are not ImageProcessingJobArguments, or are switched
                             // off for the batch, are passed over silently without a log line.
-                            if (!(jobsArguments.GetJob(oi) is ImageProcessingJobArguments job) || !job.IncludeInBatch)
+                            if (!(jobsArguments.GetJob(jobIndex) is ImageProcessingJobArguments job) || !job.IncludeInBatch)
                             {
                                 continue;
                             }
@@ -520,9 +520,7 @@ namespace Priveria.PhotoKioskGenerator.Operations
             var bitmap = new RenderTargetBitmap(canvasWidth, canvasHeight, 96.0, 96.0, PixelFormats.Default);
             bitmap.Render(visual);
 
-            var result = BitmapFrame.Create(bitmap);
-
-            return result;
+            return BitmapFrame.Create(bitmap);
         }
 
         protected virtual int GetProgressTotalWorkItems(ImageCollectionImage[] images, JobsArguments resizeArguments)

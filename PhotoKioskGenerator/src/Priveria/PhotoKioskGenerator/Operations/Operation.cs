@@ -619,11 +619,7 @@ Stack Trace{1}", new object[] { ex.Message, ex.StackTrace }, false, true);
                 DataLocker.EnterReadLock();
                 try
                 {
-                    String ret = _stateMessage;
-                    if (IsWaiting)
-                    {
-                    }
-                    return ret;
+                    return _stateMessage;
                 }
                 finally
                 {

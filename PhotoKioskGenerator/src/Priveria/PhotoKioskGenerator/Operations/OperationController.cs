@@ -166,9 +166,7 @@ namespace Priveria.PhotoKioskGenerator.Operations
 
         public Operation[] GetOperationsByType(Type operationType)
         {
-            Operation[] operations;
-            operations = _operationsLocker.ExecuteInReadLock(DoGetOperationsByType, operationType, true);
-            return operations;
+            return _operationsLocker.ExecuteInReadLock(DoGetOperationsByType, operationType, true);
         }
 
         /// <summary>
