@@ -41,8 +41,7 @@ namespace Priveria.PhotoMill.Communication
 			_remoteChannelFactory = new ChannelFactory<IRemote>(new NetNamedPipeBinding(), new EndpointAddress(PhotoMillRemote.ServiceEndpointUri));
 			// The channel left from an earlier factory is closed before a new one replaces it.
 			CloseChannel();
-			var result = OpenChannel();
-			return result;
+			return OpenChannel();
 		}
 
 
@@ -82,8 +81,7 @@ namespace Priveria.PhotoMill.Communication
 			}
 
 			localChannel.Close(TimeSpan.FromMilliseconds(3000));
-			var result = localChannel.State == CommunicationState.Closed;
-			return result;
+			return localChannel.State == CommunicationState.Closed;
 		}
 
 

@@ -17,8 +17,7 @@ namespace Priveria.PhotoMill.NumberSystems
 		public static string ToOrderNumber(this int input)
 		{
 			// adapter method for a Linq LambdaExpression (a Select{} method in many cases, but any function taking an single input item is fair game)
-			var value = NumberSystemConverter.Encode(CharArray, input);
-			return value;
+			return NumberSystemConverter.Encode(CharArray, input);
 		}
 
 
@@ -34,8 +33,7 @@ namespace Priveria.PhotoMill.NumberSystems
 		/// </summary>
 		public static string Encode(int input)
 		{
-			var value = NumberSystemConverter.Encode(CharArray, input);
-			return value;
+			return NumberSystemConverter.Encode(CharArray, input);
 		}
 
 
@@ -44,8 +42,7 @@ namespace Priveria.PhotoMill.NumberSystems
 		/// </summary>
 		public static string Encode(long input)
 		{
-			var value = NumberSystemConverter.Encode(CharArray, input);
-			return value;
+			return NumberSystemConverter.Encode(CharArray, input);
 		}
 
 		/// <summary>
@@ -55,8 +52,7 @@ namespace Priveria.PhotoMill.NumberSystems
 		{
 			// Decode uses the same alphabet as Encode, so a value survives a round trip through
 			// both.
-			var value = NumberSystemConverter.Decode(CharArray, input);
-			return value;
+			return NumberSystemConverter.Decode(CharArray, input);
 		}
 	}
 }

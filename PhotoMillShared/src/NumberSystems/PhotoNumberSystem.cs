@@ -24,7 +24,7 @@ namespace Priveria.PhotoMill.NumberSystems
 
         public static string Encode(int input)
         {
-            return NumberSystemConverter.Encode(CharArray, (long)input);
+            return NumberSystemConverter.Encode(CharArray, input);
         }
 
         public static string Encode(long input)

@@ -39,9 +39,8 @@ namespace Priveria.PhotoMill.Model.Gallery
 
       // A null image list counts as zero images, which gives zero pages and an empty Images
       // collection.
-      var z = images != null ? images.Count : 0;
-      var base_z = z;
-      GalleryImagesCount = z;
+      var imagesCount = images != null ? images.Count : 0;
+      GalleryImagesCount = imagesCount;
       GalleryPageSize = galleryPageSize;
 
       // TemplatesDirectory must be assigned before any LoadTemplate call, because each load
@@ -74,7 +73,7 @@ namespace Priveria.PhotoMill.Model.Gallery
 
       // Ceiling division: 25 images at a page size of 10 give 3 pages. A page size of zero throws
       // DivideByZeroException.
-      var pagesCount = (z + galleryPageSize - 1)/galleryPageSize;
+      var pagesCount = (imagesCount + galleryPageSize - 1)/galleryPageSize;
       GalleryPageCount = pagesCount;
 
       // The capacity is only a hint; every page is still added by the loop below.
@@ -96,7 +95,7 @@ namespace Priveria.PhotoMill.Model.Gallery
           // Links every image to its neighbours, so the first has no previous image and the last
           // has no next image.
           image.PreviousImage = (i > 0) ? images[i - 1] : null;
-          image.NextImage = (i < (base_z - 1)) ? images[i + 1] : null;
+          image.NextImage = (i < (imagesCount - 1)) ? images[i + 1] : null;
 
           // On entering a new page, the image before this one closes the previous page.
           if (lastPageIndex != currentPageIndex)
@@ -182,14 +181,14 @@ namespace Priveria.PhotoMill.Model.Gallery
     public void SaveGallery(Action<int, int> progressUpdateDelegate = null)
     {
 
-      var gi = 0;
-      var pi = 0;
+      var imageIndex = 0;
+      var pageIndex = 0;
       var images = Images;
 
-      while (pi < Pages.Count && gi < GalleryImagesCount)
+      while (pageIndex < Pages.Count && imageIndex < GalleryImagesCount)
       {
-        gi = Pages[pi].SaveHtml(images, gi, progressUpdateDelegate);
-        pi++;
+        imageIndex = Pages[pageIndex].SaveHtml(images, imageIndex, progressUpdateDelegate);
+        pageIndex++;
       }
 
       var assetDirectorySrc = Path.Combine(TemplatesDirectory, "htdocs");
@@ -345,10 +344,7 @@ namespace Priveria.PhotoMill.Model.Gallery
         case C_Property_PagesCount:
           return Pages.Count.ToString();
         case C_Property_LastUpdatedDate:
-          {
-            var t = LastUpdatedTime;
-            return t.ToString("d MMM yyyy");
-          }
+          return LastUpdatedTime.ToString("d MMM yyyy");
         case C_Property_LastUpdatedTime:
           return LastUpdatedTime.ToString("h:mmtt");
       }

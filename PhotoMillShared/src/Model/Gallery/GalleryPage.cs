@@ -78,17 +78,17 @@ namespace Priveria.PhotoMill.Model.Gallery
 		/// </summary>
 		public string GetElementPagerItemHtml(bool isCurrent)
 		{
-			var xaml = Gallery.Template_Element_Gallery_Nav_Pager_Item;
-			if (FirstImage != null) xaml = FirstImage.ProcessTokens(xaml, "GalleryPage.FirstImage", true);
-			if (LastImage != null) xaml = LastImage.ProcessTokens(xaml, "GalleryPage.LastImage", true);
+			var html = Gallery.Template_Element_Gallery_Nav_Pager_Item;
+			if (FirstImage != null) html = FirstImage.ProcessTokens(html, "GalleryPage.FirstImage", true);
+			if (LastImage != null) html = LastImage.ProcessTokens(html, "GalleryPage.LastImage", true);
 			
-			xaml = ProcessTokens(xaml, "GalleryPage");
+			html = ProcessTokens(html, "GalleryPage");
 
 			// The leading space lets the class be appended to an existing class attribute in the
 			// template.
-			xaml = xaml.Replace("[*PagerItem.Class*]", isCurrent ? " pager-item-current" : "");
+			html = html.Replace("[*PagerItem.Class*]", isCurrent ? " pager-item-current" : "");
 
-			return xaml;
+			return html;
 		}
 
 		/// <summary>
@@ -102,8 +102,8 @@ namespace Priveria.PhotoMill.Model.Gallery
 			var template = Gallery.Template_Page_Gallery;
 			var previousPage = PreviousGalleryPage;
 			var nextPage = NextGalleryPage;
-			var prevPageUrl = previousPage == null ? "" : Gallery.Template_Element_Gallery_Nav_PrevPage;
-			var nextPageUrl = nextPage == null ? "" : Gallery.Template_Element_Gallery_Nav_NextPage;
+			var prevPageHtml = previousPage == null ? "" : Gallery.Template_Element_Gallery_Nav_PrevPage;
+			var nextPageHtml = nextPage == null ? "" : Gallery.Template_Element_Gallery_Nav_NextPage;
 				
 			var sb = new StringBuilder();
 			
@@ -134,27 +134,27 @@ namespace Priveria.PhotoMill.Model.Gallery
 			// don't be confused by the favoring of tokens 'PrevPage' over 'PreviousPage' in code accessing the Gallery object model.
 			if (previousPage != null)
 			{
-				prevPageUrl = previousPage.ProcessTokens(prevPageUrl, "GalleryPage.PrevPage");
-				prevPageUrl = ProcessTokens(prevPageUrl, "GalleryPage");
+				prevPageHtml = previousPage.ProcessTokens(prevPageHtml, "GalleryPage.PrevPage");
+				prevPageHtml = ProcessTokens(prevPageHtml, "GalleryPage");
 				
 				// When both neighbours exist, each link template may also reference the other
 				// neighbour's tokens, so both get resolved.
-				if (!string.IsNullOrEmpty(nextPageUrl)) nextPageUrl = previousPage.ProcessTokens(nextPageUrl, "GalleryPage.PrevPage");
+				if (!string.IsNullOrEmpty(nextPageHtml)) nextPageHtml = previousPage.ProcessTokens(nextPageHtml, "GalleryPage.PrevPage");
 			}
 			if (nextPage != null) 
 			{
-				nextPageUrl = nextPage.ProcessTokens(nextPageUrl, "GalleryPage.NextPage");
-				nextPageUrl = ProcessTokens(nextPageUrl, "GalleryPage");
+				nextPageHtml = nextPage.ProcessTokens(nextPageHtml, "GalleryPage.NextPage");
+				nextPageHtml = ProcessTokens(nextPageHtml, "GalleryPage");
 				
-				if (!string.IsNullOrEmpty(prevPageUrl)) prevPageUrl = nextPage.ProcessTokens(prevPageUrl, "GalleryPage.NextPage");
+				if (!string.IsNullOrEmpty(prevPageHtml)) prevPageHtml = nextPage.ProcessTokens(prevPageHtml, "GalleryPage.NextPage");
 			}
-			ElementNavNextPageHtml = nextPageUrl;
-			ElementNavPrevPageHtml = prevPageUrl;
+			ElementNavNextPageHtml = nextPageHtml;
+			ElementNavPrevPageHtml = prevPageHtml;
 			
 			// The order of these replacements matters since the thumbnail HTML (the smallest replacements)
 			// may very well include tokens for replacement
-			template = template.Replace("[*GalleryPage.NavPrevPage*]", prevPageUrl);
-			template = template.Replace("[*GalleryPage.NavNextPage*]", nextPageUrl);
+			template = template.Replace("[*GalleryPage.NavPrevPage*]", prevPageHtml);
+			template = template.Replace("[*GalleryPage.NavNextPage*]", nextPageHtml);
 			template = template.Replace("[*GalleryPage.Thumbnails*]", sb.ToString());
 			template = template.Replace("[*GalleryPage.PageNumber*]", (Index + 1).ToString());
 

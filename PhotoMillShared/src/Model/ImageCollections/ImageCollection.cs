@@ -456,8 +456,8 @@ namespace Priveria.PhotoMill.Model.ImageCollections
 		/// </summary>
 		private void SetGalleryIsGenerated(bool value)
 		{
-			this.JobsArguments.Jobs[1].IncludeInBatch = value;
-			this.JobsArguments.Jobs[2].IncludeInBatch = value;
+			this.JobsArguments.Jobs[C_JOBIDX_GalleryThumbnails].IncludeInBatch = value;
+			this.JobsArguments.Jobs[C_JOBIDX_Gallery].IncludeInBatch = value;
 		}
 		[DataMember]
 		public int GalleryWatermarkOpacity
@@ -542,7 +542,7 @@ namespace Priveria.PhotoMill.Model.ImageCollections
 		}
 		private void SetSlideshowIsGenerated(bool value)
 		{
-			this.JobsArguments.Jobs[0].IncludeInBatch = value;
+			this.JobsArguments.Jobs[C_JOBIDX_Slideshow].IncludeInBatch = value;
 		}
 		[DataMember]
 		public int SlideshowWatermarkOpacity
@@ -789,7 +789,7 @@ namespace Priveria.PhotoMill.Model.ImageCollections
 		/// </summary>
 		private JobsArguments NewJobsArguments()
 		{
-			JobsArguments r = new JobsArguments(this.ApplicationSettings, this);
+			JobsArguments jobsArguments = new JobsArguments(this.ApplicationSettings, this);
 			ImageProcessingJobArguments slideshowArgs = new ImageProcessingJobArguments()
 			{
 				Order = 0,
@@ -806,7 +806,7 @@ namespace Priveria.PhotoMill.Model.ImageCollections
 				OverlayText = "To order this photo, quote photo number [*InputFilename*]",
 				GalleryFormatName = "Slideshow"
 			};
-			r.AddJob(slideshowArgs);
+			jobsArguments.AddJob(slideshowArgs);
 
 			ImageProcessingJobArguments galleryThumbArgs = new ImageProcessingJobArguments()
 			{
@@ -819,7 +819,7 @@ namespace Priveria.PhotoMill.Model.ImageCollections
 				OutputQuality = 90,
 				GalleryFormatName = "Thumbnail"
 			};
-			r.AddJob(galleryThumbArgs);
+			jobsArguments.AddJob(galleryThumbArgs);
 
 			ImageProcessingJobArguments galleryPageArgs = new ImageProcessingJobArguments()
 			{
@@ -835,8 +835,8 @@ namespace Priveria.PhotoMill.Model.ImageCollections
 				GalleryFormatName = "Screen",
 				GalleryGeneratePage = true
 			};
-			r.AddJob(galleryPageArgs);
-			return r;
+			jobsArguments.AddJob(galleryPageArgs);
+			return jobsArguments;
 		}
 
 		/// <summary>
@@ -846,13 +846,13 @@ namespace Priveria.PhotoMill.Model.ImageCollections
 		/// </summary>
 		public static string GetBasePathRelative(string name)
 		{
-			string r = name;
+			string basePath = name;
 			foreach (char c in Path.GetInvalidPathChars())
-				r = r.Replace(c.ToString(), "");
+				basePath = basePath.Replace(c.ToString(), "");
 			foreach (char c in Path.GetInvalidFileNameChars())
-				r = r.Replace(c.ToString(), "");
-			r = r.Trim();
-			return r;
+				basePath = basePath.Replace(c.ToString(), "");
+			basePath = basePath.Trim();
+			return basePath;
 		}
 		#endregion
 

@@ -22,23 +22,23 @@ namespace Priveria.PhotoMill.Model.OperationsSettings
 
 		private bool GetGalleryIsGenerated()
 		{
-			return JobsArguments.Jobs[1].IncludeInBatch;
+			return JobsArguments.Jobs[ImageCollections.ImageCollection.C_JOBIDX_GalleryThumbnails].IncludeInBatch;
 		}
 
 		private void SetGalleryIsGenerated(bool value)
 		{
-			JobsArguments.Jobs[1].IncludeInBatch = value;
-			JobsArguments.Jobs[2].IncludeInBatch = value;
+			JobsArguments.Jobs[ImageCollections.ImageCollection.C_JOBIDX_GalleryThumbnails].IncludeInBatch = value;
+			JobsArguments.Jobs[ImageCollections.ImageCollection.C_JOBIDX_Gallery].IncludeInBatch = value;
 		}
 
 		private bool GetSlideshowIsGenerated()
 		{
-			return JobsArguments.Jobs[0].IncludeInBatch;
+			return JobsArguments.Jobs[ImageCollections.ImageCollection.C_JOBIDX_Slideshow].IncludeInBatch;
 		}
 
 		private void SetSlideshowIsGenerated(bool value)
 		{
-			JobsArguments.Jobs[0].IncludeInBatch = value;
+			JobsArguments.Jobs[ImageCollections.ImageCollection.C_JOBIDX_Slideshow].IncludeInBatch = value;
 		}
 
 		private int _SlideshowInterstitialSlideSpacing;
@@ -47,12 +47,12 @@ namespace Priveria.PhotoMill.Model.OperationsSettings
 
 		private int GetSlideshowFilterRatingMinimum()
 		{
-			return ((ImageProcessingJobArguments)JobsArguments.Jobs[0]).FilterRatingMinimum;
+			return ((ImageProcessingJobArguments)JobsArguments.Jobs[ImageCollections.ImageCollection.C_JOBIDX_Slideshow]).FilterRatingMinimum;
 		}
 
 		private void SetSlideshowFilterRatingMinimum(int value)
 		{
-			((ImageProcessingJobArguments)JobsArguments.Jobs[0]).FilterRatingMinimum = value;
+			((ImageProcessingJobArguments)JobsArguments.Jobs[ImageCollections.ImageCollection.C_JOBIDX_Slideshow]).FilterRatingMinimum = value;
 		}
 
 		private int _galleryPageSize;
@@ -111,7 +111,7 @@ namespace Priveria.PhotoMill.Model.OperationsSettings
 			get
 			{
 				bool strict = true;
-				return (JobsArguments.Jobs[0]).CastTo<ImageProcessingJobArguments>(strict);
+				return (JobsArguments.Jobs[ImageCollections.ImageCollection.C_JOBIDX_Slideshow]).CastTo<ImageProcessingJobArguments>(strict);
 			}
 		}
 
@@ -122,8 +122,8 @@ namespace Priveria.PhotoMill.Model.OperationsSettings
 				bool strict = true;
 				return new[]
 				       	{
-				       		(JobsArguments.Jobs[2]).CastTo<ImageProcessingJobArguments>(strict),
-				       		(JobsArguments.Jobs[1]).CastTo<ImageProcessingJobArguments>(strict)
+				       		(JobsArguments.Jobs[ImageCollections.ImageCollection.C_JOBIDX_Gallery]).CastTo<ImageProcessingJobArguments>(strict),
+				       		(JobsArguments.Jobs[ImageCollections.ImageCollection.C_JOBIDX_GalleryThumbnails]).CastTo<ImageProcessingJobArguments>(strict)
 				       	};
 			}
 		}
