@@ -66,14 +66,12 @@ namespace Priveria.PhotoMill.Model
 				OrderNumberSequence = sequence;
 				Save();
 				
-				var orderNumberInt = OrderNumberSystem.Encode(sequence);
+				var orderNumberEncoded = OrderNumberSystem.Encode(sequence);
 				// Encoded values are padded to at least four characters, so a sequence of 1
 				// becomes "0001" and a prefix of PX1 gives "PX10001".
-				var orderNumber = orderNumberInt.PadLeft(4, '0');
+				var orderNumber = orderNumberEncoded.PadLeft(4, '0');
 				
-				var orderNumberFull = OrderNumberPrefix + orderNumber;
-
-				return orderNumberFull;
+				return OrderNumberPrefix + orderNumber;
 			}
 		}
 

@@ -162,9 +162,9 @@ namespace Priveria.PhotoMill.Model
             // when it deserialises.
             var serializer = new JsonSerializer { Context = new StreamingContext(StreamingContextStates.Persistence, ApplicationSettings), TypeNameHandling = TypeNameHandling.Auto };
 
-            var containter = DeserializeItemAs<PersistentObjectStorageContainer<TItem>>(serializer, filePath);
+            var container = DeserializeItemAs<PersistentObjectStorageContainer<TItem>>(serializer, filePath);
 
-            return Converters.CastTo<TItem>(containter.Data, true);
+            return Converters.CastTo<TItem>(container.Data, true);
         }
 
         protected T DeserializeItemAs<T>(JsonSerializer deserializer, string path) where T : class
