@@ -188,7 +188,7 @@ namespace Priveria.PhotoMill.Controls {
 
 		#region Buttons
 
-		private void BtRemove_OnClick(object sender, RoutedEventArgs e) {
+		private void btRemove_OnClick(object sender, RoutedEventArgs e) {
 			
 			if (this.Model == null) {
 				SystemSounds.Beep.Play();
