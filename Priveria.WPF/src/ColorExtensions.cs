@@ -11,14 +11,14 @@ namespace Priveria.WPF
         /// </summary>
         public static Color AdjustLightnessByFactor(this Color color, double factor)
         {
-            AlphaHlsColor hlsColor = ToAplhaHls(color);
+            AlphaHlsColor hlsColor = ToAlphaHls(color);
             hlsColor.L = hlsColor.L * (decimal)factor;
             return hlsColor.ToAlphaRgb();
         }
 
         public static Color AdjustLightnessByAbsolute(this Color color, double amount)
         {
-            AlphaHlsColor hlsColor = ToAplhaHls(color);
+            AlphaHlsColor hlsColor = ToAlphaHls(color);
             hlsColor.L = hlsColor.L + (decimal)amount;
             return hlsColor.ToAlphaRgb();
         }
@@ -26,7 +26,7 @@ namespace Priveria.WPF
         /// <summary>
         /// For greys, chroma is zero and H and S stay 0, so ToAlphaRgb takes its grey branch.
         /// </summary>
-        public static AlphaHlsColor ToAplhaHls(this Color color)
+        public static AlphaHlsColor ToAlphaHls(this Color color)
         {
             var hlsColor = new AlphaHlsColor();
             decimal a = ChannelByteToDecimal(color.A);
@@ -50,7 +50,7 @@ namespace Priveria.WPF
 
         private static decimal ChannelByteToDecimal(byte level)
         {
-            return (decimal)level / 255m;
+            return level / 255m;
         }
 
         private static decimal GetL(decimal max, decimal min)

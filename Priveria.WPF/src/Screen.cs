@@ -30,9 +30,7 @@ namespace Priveria.WPF
         {
             var interopHelper = new WindowInteropHelper(window);
             var screen = System.Windows.Forms.Screen.FromHandle(interopHelper.Handle);
-            var wpfScreen = new Screen(screen);
-
-            return wpfScreen;
+            return new Screen(screen);
         }
 
         public static Screen FromPoint(System.Windows.Point point)
@@ -43,9 +41,7 @@ namespace Priveria.WPF
             var y = (int) Math.Round(point.Y);
             var drawingPoint = new System.Drawing.Point(x, y);
             var screen = System.Windows.Forms.Screen.FromPoint(drawingPoint);
-            var wpfScreen = new Screen(screen);
-
-            return wpfScreen;
+            return new Screen(screen);
         }
 
         /// <summary>

@@ -156,7 +156,7 @@ namespace Priveria.WPF
                 {
                     var childDepObj = obj as DependencyObject;
                     // Non-DependencyObject logical children, such as plain strings, are skipped.
-                    if (childDepObj != null) yield return (DependencyObject)obj;
+                    if (childDepObj != null) yield return childDepObj;
                 }
             }
             else
@@ -165,8 +165,7 @@ namespace Priveria.WPF
                 int count = VisualTreeHelper.GetChildrenCount(parent);
                 for (int i = 0; i < count; i++)
                 {
-                    var child = VisualTreeHelper.GetChild(parent, i);
-                    yield return child;
+                    yield return VisualTreeHelper.GetChild(parent, i);
                 }
             }
         }

@@ -14,7 +14,7 @@ namespace Priveria.WPF.Controls
         /// The edit mode defaults to ReadOnly; the EditMode setter also changes startup location
         /// and window style, which a SetValue from a binding or style skips.
         /// </summary>
-        public static readonly DependencyProperty EntityEditModeProperty = DependencyProperty.Register("EditMode", typeof(ContainerWindowEditMode), typeof(ContainerWindow), new PropertyMetadata(ContainerWindowEditMode.ReadOnly));
+        public static readonly DependencyProperty EditModeProperty = DependencyProperty.Register("EditMode", typeof(ContainerWindowEditMode), typeof(ContainerWindow), new PropertyMetadata(ContainerWindowEditMode.ReadOnly));
         public event ContainerWindowSaveEventHandler Save;
         private string _key = null;
         private bool _isClosed = false;
@@ -99,11 +99,11 @@ namespace Priveria.WPF.Controls
         {
             get
             {
-                return (ContainerWindowEditMode)GetValue(EntityEditModeProperty);
+                return (ContainerWindowEditMode)GetValue(EditModeProperty);
             }
             set
             {
-                SetValue(EntityEditModeProperty, value);
+                SetValue(EditModeProperty, value);
 
                 // Only ReadWrite offers OK and Cancel; ReadOnly and ReadWriteNoCancel close with Close.
                 pnlOkCancel.Visibility = value == ContainerWindowEditMode.ReadWrite ? Visibility.Visible : Visibility.Collapsed;

@@ -9,7 +9,7 @@ namespace Priveria.WPF.Printing
         /// WPF device-independent units per inch; PageMediaSize width and height are in these
         /// units.
         /// </summary>
-        private const double C_DPI = 96;
+        internal const double C_DPI = 96;
 
         public PageMediaDescription()
         {
@@ -55,7 +55,7 @@ namespace Priveria.WPF.Printing
         /// <summary>
         /// Example: an A4 width of 793.7 units is 793.7 / 96 * 25.4, about 210 mm.
         /// </summary>
-        public double? WidthMM => ((double?)(Size?.Width / C_DPI))*25.4;
+        public double? WidthMM => (Size?.Width / C_DPI)*25.4;
 
         /// <summary>
         /// The null test looks at Width, not Height, matching the width-based checks used

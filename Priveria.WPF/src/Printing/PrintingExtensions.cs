@@ -11,7 +11,7 @@ namespace Priveria.WPF.Printing
         {
             if (size.PageMediaSizeName.HasValue)
                 return size.PageMediaSizeName.Value.ToString();
-            return string.Format("{0:N0}mm x {1:N0}mm", size.Width / 96 * 25.4, size.Height / 96 * 25.4);
+            return string.Format("{0:N0}mm x {1:N0}mm", size.Width / PageMediaDescription.C_DPI * 25.4, size.Height / PageMediaDescription.C_DPI * 25.4);
         }
     }
 }

@@ -26,15 +26,14 @@ namespace Priveria.WPF.DataBinding.Conversion
         private static System.Windows.Media.Color Parse(string color)
         {
             //ups the "#" case-sensitivity
-            int myOffset = color.StartsWith("#") ? 1 : 0;
+            int offset = color.StartsWith("#") ? 1 : 0;
 
-            byte r = Byte.Parse(color.Substring(0 + myOffset, 2), NumberStyles.HexNumber);
-            byte g = Byte.Parse(color.Substring(2 + myOffset, 2), NumberStyles.HexNumber);
-            byte b = Byte.Parse(color.Substring(4 + myOffset, 2), NumberStyles.HexNumber);
-            byte a = Byte.Parse(color.Substring(6 + myOffset, 2), NumberStyles.HexNumber);
+            byte a = Byte.Parse(color.Substring(0 + offset, 2), NumberStyles.HexNumber);
+            byte r = Byte.Parse(color.Substring(2 + offset, 2), NumberStyles.HexNumber);
+            byte g = Byte.Parse(color.Substring(4 + offset, 2), NumberStyles.HexNumber);
+            byte b = Byte.Parse(color.Substring(6 + offset, 2), NumberStyles.HexNumber);
             //format = AARRGGBB
-            System.Windows.Media.Color col = System.Windows.Media.Color.FromArgb(r, g, b, a);
-            return col;
+            return System.Windows.Media.Color.FromArgb(a, r, g, b);
         }
     }
 }

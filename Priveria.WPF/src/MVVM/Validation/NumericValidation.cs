@@ -29,10 +29,10 @@ namespace Priveria.WPF.MVVM.Validation
             bool valid = true;
 
             // Validate Properties
-            ViewModelPropertyErrors errored = errors.GetOrCreateErrors(propertyName);
+            ViewModelPropertyErrors propertyErrors = errors.GetOrCreateErrors(propertyName);
             // Earlier errors for this property are dropped, so the result reflects only this
             // value.
-            errored.Clear();
+            propertyErrors.Clear();
 
             // Anything whose ToString is empty counts as empty, not only null.
             if (value == null || value.ToString().Length == 0)
@@ -40,36 +40,36 @@ namespace Priveria.WPF.MVVM.Validation
                 if (emptyIsAllowed)
                     return true;
 
-                errored.Add(ErrorCode_IsEmpty, "This field is required. You must enter a number");
+                propertyErrors.Add(ErrorCode_IsEmpty, "This field is required. You must enter a number");
 
                 return false;
             }
 
-            double intValue;
+            double doubleValue;
 
             // Parsing uses the current thread culture, not cultureInfo, which is used only for
             // formatting messages. NaN and infinity would pass every range and fraction check, so
             // they are refused here.
-            if (!double.TryParse(value.ToString(), out intValue) || double.IsNaN(intValue) || double.IsInfinity(intValue))
+            if (!double.TryParse(value.ToString(), out doubleValue) || double.IsNaN(doubleValue) || double.IsInfinity(doubleValue))
             {
-                errored.Add(ErrorCode_NotANumber, "You must enter a valid number");
+                propertyErrors.Add(ErrorCode_NotANumber, "You must enter a valid number");
                 return false;
             }
 
             // The tolerance absorbs binary rounding. Example: 3.00000001 passes as whole and 3.5
             // fails.
-            if (!fractionIsAllowed && Math.Abs(intValue%1) > 0.0000001)
+            if (!fractionIsAllowed && Math.Abs(doubleValue%1) > 0.0000001)
             {
-                errored.Add(ErrorCode_NumberContainsFraction, "You must enter whole numbers only. Fractions are not allowed.");
+                propertyErrors.Add(ErrorCode_NumberContainsFraction, "You must enter whole numbers only. Fractions are not allowed.");
                 valid = false;
             }
 
             // Bounds are inclusive, and NaN disables a bound. Example: with min 1 and max 10, both
             // 1 and 10 pass and 11 fails.
-            if ((double.IsNaN(maximumValue) == false && intValue > maximumValue) ||
-                (double.IsNaN(minimumValue) == false && intValue < minimumValue))
+            if ((double.IsNaN(maximumValue) == false && doubleValue > maximumValue) ||
+                (double.IsNaN(minimumValue) == false && doubleValue < minimumValue))
             {
-                errored.Add(Validate_GetOutOfRangeError(intValue, minimumValue, maximumValue, emptyIsAllowed, fractionIsAllowed,
+                propertyErrors.Add(Validate_GetOutOfRangeError(doubleValue, minimumValue, maximumValue, emptyIsAllowed, fractionIsAllowed,
                     cultureInfo));
                 // The fraction and range errors can both be recorded for one value; neither stops
                 // the other check.
