@@ -78,10 +78,10 @@ namespace Priveria.PhotoMill.Model
 				OnNameChanging(_name, ref value);
 				if(_name == value) return;
 
-				string previouCode = _name;
+				string previousName = _name;
 				_name = value;
 
-				OnNameChanged(previouCode, _name);
+				OnNameChanged(previousName, _name);
 				OnPropertyChanged("Name");
 			}
 		}
@@ -123,7 +123,7 @@ namespace Priveria.PhotoMill.Model
 			return new PersistentObjectStorageContainer<T>(data);
 		}
 
-		protected virtual void OnNameChanged(string previousCode, string newCode)
+		protected virtual void OnNameChanged(string previousName, string newName)
 		{
 		}
 

@@ -270,9 +270,9 @@ namespace Priveria.PhotoMill.Model.ImageCollections
 		/// BasePathRelative is recomputed on every rename, which in turn moves BasePath and all
 		/// paths derived from it.
 		/// </summary>
-		protected override void OnNameChanged(string previousCode, string newCode)
+		protected override void OnNameChanged(string previousName, string newName)
 		{
-			base.OnNameChanged(previousCode, newCode);
+			base.OnNameChanged(previousName, newName);
 
 			// Notify WPF Name dependencies
 			OnPropertyChanged("Name");
@@ -596,7 +596,7 @@ namespace Priveria.PhotoMill.Model.ImageCollections
 				return;
 			var jobArgs = (ImageProcessingJobArguments)this.JobsArguments.Jobs[C_JOBIDX_Slideshow];
 			// force recalculation
-			var images = jobArgs.GetFilterMatchedImages(forceRefresh: true);
+			jobArgs.GetFilterMatchedImages(forceRefresh: true);
 			// let label update
 			OnPropertyChanged("SlideshowFilterMatchCountLabel");
 		}

@@ -41,8 +41,8 @@ namespace Priveria.PhotoMill.Model.ImageCollections
 	        // Several images can share a fingerprint, so each candidate is compared by file rather
 	        // than taking the fingerprint match as proof.
 	        var images = GetImagesByFingerprint( image.FileFingerprint );
-	        foreach ( var rImage in images )
-		        if ( rImage.EqualsFile( image, true ) )
+	        foreach ( var registeredImage in images )
+		        if ( registeredImage.EqualsFile( image, true ) )
 			        return true;
 	        return false;
         }
@@ -64,13 +64,13 @@ namespace Priveria.PhotoMill.Model.ImageCollections
                 bool autoload = true;
                 EnsureImagesCollections( false, autoload );
 
-                IList<ImageCollectionImage> eImages;
-                if ( _imagesByFingerprint.TryGetValue( fileFingerprint, out eImages ) )
+                IList<ImageCollectionImage> registeredImages;
+                if ( _imagesByFingerprint.TryGetValue( fileFingerprint, out registeredImages ) )
                 {
                     // Stored lists are either the single-slot array made on first registration or
                     // the List it is promoted to, so the cast covers both shapes and the caller
                     // always gets a separate array.
-                    images = eImages as ImageCollectionImage[] ?? ( (List<ImageCollectionImage>)eImages ).ToArray();
+                    images = registeredImages as ImageCollectionImage[] ?? ( (List<ImageCollectionImage>)registeredImages ).ToArray();
                     return true;
                 }
                 else
@@ -134,11 +134,11 @@ namespace Priveria.PhotoMill.Model.ImageCollections
 		/// <returns>An array of images.</returns>
         public ImageCollectionImage[] GetImages()
         {
-            bool shouldEnterReadLock = true;
+            bool upgradeable = true;
             // The copy is taken under the lock so callers can enumerate it while other threads
             // keep registering images.
             return DataLocker.GetThreadSafeValue( DoGetImages,
-                                                  shouldEnterReadLock );
+                                                  upgradeable );
         }
 
 		/// <summary>Returns a copy of the array of images in this collection.</summary>
